@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class ActivateButton : CubeMenuItem {
+
+  public GameObject ObjectToActivate;
+
+  void OnClick() {
+    ObjectToActivate.SetActive(true);
+  }
+}

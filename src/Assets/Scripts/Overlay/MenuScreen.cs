@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class MenuScreen : MonoBehaviour
+{
+	public string PreviousScreen;
+	public string NextScreen;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class QuitMenuItem : CubeMenuItem
+{
+	public void OnClick ()
+	{
+		Application.Quit ();
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections;
+
+[Serializable]
+public class CutsceneFunctionCallEvent
+{
+  public IEnumerator SetActive()
+  {
+    yield return (object) 0;
+  }
+}

@@ -1,0 +1,24 @@
+using System;
+
+[Serializable]
+public class CutsceneMultiEvent
+{
+  public CutsceneEvent[] Events;
+
+  public void SetActive(Cutscene sender)
+  {
+    if (this.Events == null || this.Events.Length <= 0)
+      return;
+    for (int index = 0; index < this.Events.Length; ++index)
+    {
+      CutsceneEvent cutsceneEvent = this.Events[index];
+      if (index != 0 && cutsceneEvent.WaitForPreviousEvent)
+      {
+        CutsceneEvent events = this.Events[index - 1];
+        events.NextEvent = cutsceneEvent;
+      }
+      else
+        sender.StartCoroutine(cutsceneEvent.SetActive(sender));
+    }
+  }
+}

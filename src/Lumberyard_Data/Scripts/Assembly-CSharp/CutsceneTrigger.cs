@@ -1,0 +1,130 @@
+using System.Collections;
+using UnityEngine;
+
+public class Cutscene : Trigger
+{
+  public bool TriggerOnce = true;
+  public bool DisablePlayerInput = true;
+  public bool DisableCameraController = true;
+  public bool WidescreenMode = true;
+  public Color WidescreenBoxColor;
+  public CutsceneEvent[] Events;
+  private Texture2D WidescreenTexture;
+  private float WidescreenProgress;
+  private bool DrawWidescreenBoxes;
+  private int ActiveEvents;
+
+  protected override void Start()
+  {
+    this.WidescreenTexture = new Texture2D(1, 1);
+    this.WidescreenTexture.SetPixel(0, 0, this.WidescreenBoxColor);
+    this.WidescreenTexture.Apply();
+  }
+
+  public override void onTriggerEnter(object sender)
+  {
+    if (this.ActiveEvents != 0 || this.TriggerOnce && this.Triggered || !(sender is PlayerController))
+      return;
+    this.Triggered = true;
+    this.StartAllEvents();
+  }
+
+  public void BeginEvent()
+  {
+    ++this.ActiveEvents;
+  }
+
+  public void EndEvent()
+  {
+    --this.ActiveEvents;
+    if (this.ActiveEvents != 0)
+      return;
+    if (this.WidescreenMode)
+      this.StartCoroutine(this.FadeWidescreen(false));
+    if (this.DisablePlayerInput)
+    {
+      GameObject objectWithTag = GameObject.FindWithTag("Player");
+      if ((Object) objectWithTag != (Object) null)
+      {
+        PlayerMotor component = objectWithTag.GetComponent<PlayerMotor>();
+        if ((Object) component != (Object) null)
+          component.enabled = true;
+      }
+    }
+    if (!this.DisableCameraController || !((Object) Camera.main != (Object) null))
+      return;
+    CameraController component1 = Camera.main.GetComponent<CameraController>();
+    if (!((Object) component1 != (Object) null))
+      return;
+    component1.enabled = true;
+    component1.ChangeView();
+  }
+
+  private void OnGUI()
+  {
+    if (!this.DrawWidescreenBoxes)
+      return;
+    float num = this.WidescreenProgress * ((float) Screen.height / 8f);
+    GUI.DrawTexture(new Rect(0.0f, (float) Screen.height - num, (float) Screen.width, num), (Texture) this.WidescreenTexture);
+    GUI.DrawTexture(new Rect(0.0f, 0.0f, (float) Screen.width, num), (Texture) this.WidescreenTexture);
+  }
+
+  public IEnumerator FadeWidescreen(bool On = true)
+  {
+    while (true)
+    {
+      if (On)
+      {
+        this.WidescreenProgress = Mathf.Clamp01(this.WidescreenProgress + Time.deltaTime);
+        if ((double) this.WidescreenProgress == 1.0)
+          break;
+      }
+      else
+      {
+        this.WidescreenProgress = Mathf.Clamp01(this.WidescreenProgress - Time.deltaTime);
+        if ((double) this.WidescreenProgress == 0.0)
+        {
+          this.DrawWidescreenBoxes = false;
+          break;
+        }
+      }
+      yield return (object) 0;
+    }
+  }
+
+  private void StartAllEvents()
+  {
+    if (this.WidescreenMode)
+    {
+      this.DrawWidescreenBoxes = true;
+      this.StartCoroutine(this.FadeWidescreen(true));
+    }
+    if (this.DisablePlayerInput)
+    {
+      GameObject objectWithTag = GameObject.FindWithTag("Player");
+      if ((Object) objectWithTag != (Object) null)
+      {
+        PlayerMotor component = objectWithTag.GetComponent<PlayerMotor>();
+        if ((Object) component != (Object) null)
+          component.enabled = false;
+      }
+    }
+    if (this.DisableCameraController && (Object) Camera.main != (Object) null)
+    {
+      CameraController component = Camera.main.GetComponent<CameraController>();
+      if ((Object) component != (Object) null)
+        component.enabled = false;
+    }
+    for (int index = 0; index < this.Events.Length; ++index)
+    {
+      CutsceneEvent cutsceneEvent = this.Events[index];
+      if (index != 0 && cutsceneEvent.WaitForPreviousEvent)
+      {
+        CutsceneEvent events = this.Events[index - 1];
+        events.NextEvent = cutsceneEvent;
+      }
+      else
+        this.StartCoroutine(cutsceneEvent.SetActive(this));
+    }
+  }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public enum CameraFocusType
+{
+    Object,
+    Tag,
+}
+
+public enum RenderMatrix
+{
+    Perspective,
+    Orthographic,
+}
