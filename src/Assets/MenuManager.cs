@@ -75,6 +75,8 @@ public class MenuManager : MonoBehaviour
 
 	private void Awake()
 	{
+		Settings.Init();
+		OverlayInterface.Init();
 		if (_instance == null)
 		{
 			MenuManager._instance = this;

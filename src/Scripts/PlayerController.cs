@@ -221,7 +221,7 @@ public class PlayerController : MonoBehaviour
 	{
 		if(!DownBlock)
 		{
-			Collider.UpdateCollisionInfo(CubicCollider.CollisionSides.Bottom);
+			Collider.UpdateCollisionInfo(CollisionCheckOn.Down);
 			if(Collider.Down)
 				DownBlock = Collider.DownInfo.gameObject;
 		}
@@ -1218,8 +1218,8 @@ public class PlayerController : MonoBehaviour
 			CombinedRaycastHit newHit;
 			if(Collider.Collides(transform.position, DeltaPosition, out newHit, DeltaMagnitude + .5f))
 			{
-				hit = newHit;
-				if(hit.gameObject != newHit.gameObject)
+				GameObject OldObject = hit.gameObject; hit = newHit;
+				if(OldObject != hit.gameObject)
 				{
 					Movement.ChangeParent(hit.gameObject);			
 				}
@@ -1249,7 +1249,7 @@ public class PlayerController : MonoBehaviour
 		if(!Movement.Moving && MenuManager.Instance == null)
 		{
 			// Check for grounded State
-			Collider.UpdateCollisionInfo(CubicCollider.CollisionSides.Bottom);
+			Collider.UpdateCollisionInfo(CollisionCheckOn.Down);
 			Direction New = Direction.None;
 			if(Collider.Down)
 			{
@@ -1274,7 +1274,7 @@ public class PlayerController : MonoBehaviour
 			{
 				// set player in a grounded state if colliding vertically while standing on the ground
 				Collider.SetColliderDirection(Vector3.forward);
-				Collider.UpdateCollisionInfo(CubicCollider.CollisionSides.Front | CubicCollider.CollisionSides.FrontDown | CubicCollider.CollisionSides.Back | CubicCollider.CollisionSides.BackDown);
+				Collider.UpdateCollisionInfo(CollisionCheckOn.Front | CollisionCheckOn.FrontDown | CollisionCheckOn.Back | CollisionCheckOn.BackDown);
 				if(Collider.BackDown && !Collider.Front && !Collider.FrontDown)
 					New = Direction.Forward;
 				else if(Collider.FrontDown && !Collider.Back && !Collider.BackDown)
@@ -1282,7 +1282,7 @@ public class PlayerController : MonoBehaviour
 				else
 				{
 					Collider.SetColliderDirection(Vector3.right);
-					Collider.UpdateCollisionInfo(CubicCollider.CollisionSides.Front | CubicCollider.CollisionSides.FrontDown | CubicCollider.CollisionSides.Back | CubicCollider.CollisionSides.BackDown);
+					Collider.UpdateCollisionInfo(CollisionCheckOn.Front | CollisionCheckOn.FrontDown | CollisionCheckOn.Back | CollisionCheckOn.BackDown);
 					if(Collider.BackDown && !Collider.Front && !Collider.FrontDown)
 						New = Direction.Right;
 					else if(Collider.FrontDown && !Collider.Back && !Collider.BackDown)
@@ -1294,7 +1294,7 @@ public class PlayerController : MonoBehaviour
 			else
 			{
 				Collider.SetColliderDirection(Movement.HDirection.DirectionToVector3());
-				Collider.UpdateCollisionInfo(CubicCollider.CollisionSides.Front | CubicCollider.CollisionSides.FrontDown | CubicCollider.CollisionSides.Back | CubicCollider.CollisionSides.BackDown);
+				Collider.UpdateCollisionInfo(CollisionCheckOn.Front | CollisionCheckOn.FrontDown | CollisionCheckOn.Back | CollisionCheckOn.BackDown);
 				if(Movement.VDirection == Direction.Up && !Collider.Front && Collider.FrontDown ||
 				   Collider.BackDown && !Collider.Front && !Collider.FrontDown)
 					New = Movement.HDirection;
@@ -1326,7 +1326,7 @@ public class PlayerController : MonoBehaviour
                         WallFalling = true;
                         break;
                 }
-				bool CheckForWallFalling = Info == BeginMoveInfo.None || Info == BeginMoveInfo.WallFalling;
+				bool CheckForWallFalling = Info == BeginMoveInfo.Ok || Info == BeginMoveInfo.WallFalling;
 				CheckForWallFalling &= !(OldDirection == Direction.Up && Movement.VDirection == Direction.None);
 				CheckForWallFalling &= !(OldDirection == Direction.None && Movement.VDirection == Direction.Down && Info != BeginMoveInfo.WallFalling);
 				if(CheckForWallFalling)
@@ -1371,7 +1371,7 @@ public class PlayerController : MonoBehaviour
 			else
 			{
 				Collider.SetColliderDirection(Vector3.forward);
-				Collider.UpdateCollisionInfo(CubicCollider.CollisionSides.Bottom);
+				Collider.UpdateCollisionInfo(CollisionCheckOn.Down);
 				if(Collider.Down)
 				{
 					CheckForHeatPlate();
@@ -1515,14 +1515,14 @@ public class PlayerController : MonoBehaviour
 
 	private void UpdatePushMovement()
 	{
-		Collider.UpdateCollisionInfo(CubicCollider.CollisionSides.Bottom);
+		Collider.UpdateCollisionInfo(CollisionCheckOn.Down);
 		if(Collider.Down)
 		{
 			ChangePushParent(Collider.DownInfo.gameObject);
 		}
 		else
 		{
-			Collider.UpdateCollisionInfo(CubicCollider.CollisionSides.Back | CubicCollider.CollisionSides.BackDiagonal);
+			Collider.UpdateCollisionInfo(CollisionCheckOn.Back | CollisionCheckOn.BackUp | CollisionCheckOn.BackDown);
 			if(Collider.Back)
 			{
 				ChangePushParent(Collider.BackInfo.gameObject);
@@ -1533,7 +1533,7 @@ public class PlayerController : MonoBehaviour
 			}
 			else if(Collider.BackUp)
 			{
-				ChangePushParent(Collider.BackDownInfo.gameObject);
+				ChangePushParent(Collider.BackUpInfo.gameObject);
 			}
 			else
 			{
@@ -1580,7 +1580,7 @@ public class PlayerController : MonoBehaviour
 					{
 						Trigger CurrentTrigger = TriggerList[i];
 						bool IsPushField = CurrentTrigger is Pushfield;
-						bool IsTrampoline = CurrentTrigger is Trampoline;
+						bool IsTrampoline = CurrentTrigger is Bouncer;
 						if(IsTrampoline || IsPushField)
 						{
 							if(IsPushField)
@@ -1588,7 +1588,7 @@ public class PlayerController : MonoBehaviour
 								Pushfield CurrentPushField = CurrentTrigger as Pushfield;
 								if(CurrentPushField.Direction == PushHDirection)
 								{
-									TriggerList.Remove(CurrentTrigger);
+									TriggerList.RemoveAt(i--);
 									continue;
 								}
 							}

@@ -48,7 +48,9 @@ public enum DamageReaction
         Lazer,
         MovingLazer,
         Heat,
-        Snake
+        Snake,
+        Bullet,
+        ForceStop
 
     }
 
@@ -70,16 +72,6 @@ public enum DamageReaction
         None = 0, // this one should be never chosen actively.
         Right = 1,
         Up = 3
-    }
-
-    public enum InputLayout 
-    {
-        LeftHanded, RightHanded
-    }
-
-    public enum DigipadLayout 
-    {
-        Normal, Tilt
     }
 
     public enum PlayerState 

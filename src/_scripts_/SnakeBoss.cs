@@ -179,7 +179,7 @@ public class SnakeBoss : MonoBehaviour
 	
 	public void Move(bool Forward, Direction MoveDir, bool RelativeToCurrentDirection = true)
 	{
-		if (MoveDir != Direction.Nothing)
+		if (MoveDir != Direction.None)
 		{
 			Vector3 MoveVector = Utilities.DirectionToVector3(MoveDir);
 			Vector3 CurrentPosition = Forward ? Head.transform.position : Tail.transform.position;

@@ -132,9 +132,9 @@ public class AudioVisualization : MonoBehaviour
 		}
 
 		// Background Color, Fog Color are same.
-		Color Color = new Color (Mathf.PingPong (Time.time / 4, 1), Mathf.PingPong (Time.time / 2, 1), Mathf.PingPong (Time.time, 1)) * OutputMat[0];
-		Camera.main.backgroundColor = Color;
-		RenderSettings.fogColor = Color;
+		Color CurrentColor = new Color (Mathf.PingPong (Time.time / 4, 1), Mathf.PingPong (Time.time / 2, 1), Mathf.PingPong (Time.time, 1)) * OutputMat[0];
+		Camera.main.backgroundColor = CurrentColor;
+		RenderSettings.fogColor = CurrentColor;
 
 		// when difference is big enough to rush over the threshold,
 		// do some changes

@@ -1,13 +1,1 @@
 using UnityEngine;
-
-public enum CameraFocusType
-{
-    Object,
-    Tag,
-}
-
-public enum RenderMatrix
-{
-    Perspective,
-    Orthographic,
-}

@@ -42,6 +42,7 @@ public class PauseMenu : MonoBehaviour
 
 	void Start ()
 	{
+		OverlayInterface.Init ();
 		// Load Buttons
 		pauseTex = Resources.Load ("Textures/Interface/HUD/Pause") as Texture2D;
 		resumeTex = Resources.Load ("Textures/Interface/HUD/Resume") as Texture2D;

@@ -82,46 +82,46 @@ public partial class CubicCollider : MonoBehaviour {
         Vector3 CubeSizeFactor = CubeSizePlusSigma;
         float   CubeDiagonal   = CubeDiagonalPlusSigma;
 
-        if ((CheckDirections & (int)Direction.Forward) != 0)
+        if ((CheckDirections & CollisionCheckOn.Front) != 0)
             Front = Collides(FrontVector, out FrontInfo, out FrontRay, CubeSizeFactor.z);
 
-        if ((CheckDirections & (int)Direction.ForwardUp) != 0)
+        if ((CheckDirections & CollisionCheckOn.FrontUp) != 0)
             FrontUp = Collides(FrontVector + EdgeOffset, out FrontUpInfo, out FrontUpRay, CubeDiagonal);
 
-        if ((CheckDirections & (int)Direction.ForwardDown) != 0)
+        if ((CheckDirections & CollisionCheckOn.FrontDown) != 0)
             FrontDown = Collides(FrontVector - EdgeOffset, out FrontDownInfo, out FrontDownRay, CubeDiagonal);
 
-        if ((CheckDirections & (int)Direction.Backward) != 0)
+        if ((CheckDirections & CollisionCheckOn.Back) != 0)
             Back = Collides(-FrontVector, out BackInfo, out BackRay, CubeSizeFactor.z);
 
-        if ((CheckDirections & (int)Direction.BackwardUp) != 0)
+        if ((CheckDirections & CollisionCheckOn.BackUp) != 0)
             BackUp = Collides(-FrontVector + EdgeOffset, out BackUpInfo, out BackUpRay, CubeDiagonal);
 
-        if ((CheckDirections & (int)Direction.BackwardDown) != 0)
+        if ((CheckDirections & CollisionCheckOn.BackDown) != 0)
             BackDown = Collides(-FrontVector - EdgeOffset, out BackDownInfo, out BackDownRay, CubeDiagonal);
 
-        if ((CheckDirections & (int)Direction.Right) != 0)
+        if ((CheckDirections & CollisionCheckOn.Right) != 0)
             Right = Collides(RightVector, out RightInfo, out RightRay, CubeSizeFactor.x);
 
-        if ((CheckDirections & (int)Direction.RightUp) != 0)
+        if ((CheckDirections & CollisionCheckOn.RightUp) != 0)
             RightUp = Collides(RightVector + EdgeOffset, out RightUpInfo, out RightUpRay, CubeDiagonal);
 
-        if ((CheckDirections & (int)Direction.RightDown) != 0)
+        if ((CheckDirections & CollisionCheckOn.RightDown) != 0)
             RightDown = Collides(RightVector - EdgeOffset, out RightDownInfo, out RightDownRay, CubeDiagonal);
 
-        if ((CheckDirections & (int)Direction.Left) != 0)
+        if ((CheckDirections & CollisionCheckOn.Left) != 0)
             Left = Collides(-RightVector, out LeftInfo, out LeftRay, CubeSizeFactor.x);
 
-        if ((CheckDirections & (int)Direction.LeftUp) != 0)
+        if ((CheckDirections & CollisionCheckOn.LeftUp) != 0)
             LeftUp = Collides(-RightVector + EdgeOffset, out LeftUpInfo, out LeftUpRay, CubeDiagonal);
 
-        if ((CheckDirections & (int)Direction.LeftDown) != 0)
+        if ((CheckDirections & CollisionCheckOn.LeftDown) != 0)
             LeftDown = Collides(-RightVector - EdgeOffset, out LeftDownInfo, out LeftDownRay, CubeDiagonal);
 
-        if ((CheckDirections & (int)Direction.Up) != 0)
+        if ((CheckDirections & CollisionCheckOn.Up) != 0)
             Up = Collides(Vector3.up, out UpInfo, out UpRay, CubeSizeFactor.y);
 
-        if ((CheckDirections & (int)Direction.Down) != 0)
+        if ((CheckDirections & CollisionCheckOn.Down) != 0)
             Down = Collides(Vector3.down, out DownInfo, out DownRay,  CubeSizeFactor.y  *2);
     }
 

@@ -64,10 +64,10 @@ public class CubicMovement : MonoBehaviour {
                 GridOffset = GetGridOffset(NewParent.transform);
                 if (transform.parent != null) {
                     MoveBeginPosition = transform.parent.TransformPoint(MoveBeginPosition);
-                    MoveBeginRotation = Quaternion.Inverse(transform.parent.rotation) * MoveBeginRotation;
+                    MoveBeginRotation = transform.parent.rotation * MoveBeginRotation;
                 }
                 MoveBeginPosition   = NewParent.transform.InverseTransformPoint(MoveBeginPosition);
-                MoveBeginRotation   = NewParent.transform.rotation * MoveBeginRotation;
+                MoveBeginRotation   = Quaternion.Inverse(NewParent.transform.rotation) * MoveBeginRotation;
                 transform.parent    = NewParent.transform;
                 return;
             }
@@ -76,7 +76,7 @@ public class CubicMovement : MonoBehaviour {
         if (transform.parent != null) {
             GridOffset          = Vector3.zero;
             MoveBeginPosition   = transform.parent.TransformPoint(MoveBeginPosition);
-            MoveBeginRotation   = Quaternion.Inverse(transform.parent.rotation) * MoveBeginRotation;
+            MoveBeginRotation   = transform.parent.rotation * MoveBeginRotation;
             transform.parent    = null;
         }
     }
@@ -139,11 +139,11 @@ public class CubicMovement : MonoBehaviour {
 
         Collider.SetColliderDirection(Utilities.DirectionToVector3(MoveDirection));
 
-        Collider.UpdateCollisionInfo((int)Direction.ForwardUp | (int)Direction.Up | (int)Direction.Down);
+        Collider.UpdateCollisionInfo(CollisionCheckOn.FrontUp | CollisionCheckOn.Up | CollisionCheckOn.Down);
         if (!Collider.Up && Collider.FrontUp && (Collider.Down || CanClimb)) {
             // Bump: Prevents climbing blocks when hitting twice a block via its corner,
             // while blocks are touching each other vertically.
-            Collider.UpdateCollisionInfo((int)Direction.Backward | (int)Direction.BackwardUp);
+            Collider.UpdateCollisionInfo(CollisionCheckOn.Back | CollisionCheckOn.BackUp);
             if (Collider.Back || Collider.BackUp || Collider.FrontUpInfo.gameObject.tag == "Unclimbable") {
                 if (!Collider.Down)
                     return BeginMoveInfo.Fall;
@@ -166,9 +166,9 @@ public class CubicMovement : MonoBehaviour {
             else { return BeginMoveInfo.NoEdge; }
         }
         else {
-            Collider.UpdateCollisionInfo((int)Direction.BackwardDown);
+            Collider.UpdateCollisionInfo(CollisionCheckOn.BackDown);
             if (!Collider.Down && Collider.BackDown) {
-                Collider.UpdateCollisionInfo((int)Direction.Forward | (int)Direction.ForwardDown);
+                Collider.UpdateCollisionInfo(CollisionCheckOn.Front | CollisionCheckOn.FrontDown);
                 if (Collider.Front || Collider.FrontDown)
                     return BeginMoveInfo.Fall;
                 VDirection = Direction.Down;
@@ -180,7 +180,7 @@ public class CubicMovement : MonoBehaviour {
                 }
             }
             else {
-                Collider.UpdateCollisionInfo((int)Direction.Forward | (int)Direction.ForwardDown);
+                Collider.UpdateCollisionInfo(CollisionCheckOn.Front | CollisionCheckOn.FrontDown);
                 
                 if (Collider.Front || Collider.FrontUp)
                     return (!Collider.Down) ? BeginMoveInfo.Fall : BeginMoveInfo.Block;
@@ -251,7 +251,7 @@ public class CubicMovement : MonoBehaviour {
 
         Collider.SetColliderDirection(Vector3.forward);
 
-        Collider.UpdateCollisionInfo((int)Direction.Down);
+        Collider.UpdateCollisionInfo(CollisionCheckOn.Down);
         if (Collider.Down)
             ChangeParent(Collider.DownInfo.gameObject);
 

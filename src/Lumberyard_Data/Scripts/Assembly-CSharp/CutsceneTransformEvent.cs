@@ -80,7 +80,7 @@ public class CutsceneTransformEvent
             AnimationCurve animationCurve = CurrentWayPoint.Curve;
             this.Object.transform.rotation = Quaternion.Lerp(Rotation, CurrentWayPoint.Rotation, animationCurve.Evaluate(time));
           }
-          if (CurrentWayPoint.FocusMode == CameraFocusType.Transform)
+          if (CurrentWayPoint.FocusMode == CameraFocusType.Object)
           {
             GameObject focusObject = CurrentWayPoint.FocusObject;
             if (CurrentWayPoint.RotationMode != CutsceneTransformEvent.RotationType.FollowObject)

@@ -182,7 +182,7 @@ public class TentacleMovement : MonoBehaviour, IResetable
                     }
                     else {
                         CurrentWayPointIndex = 0;
-                        CurrentStateIndex++;
+                        if (CurrentStateIndex == States.Length - 1) yield break; else CurrentStateIndex++;
                     }
                 }
                 else if (NextWayPointIndex == 0)
@@ -214,7 +214,7 @@ public class TentacleMovement : MonoBehaviour, IResetable
                     }
                     else {
                         CurrentWayPointIndex = 0;
-                        CurrentStateIndex++;
+                        if (CurrentStateIndex == States.Length - 1) yield break; else CurrentStateIndex++;
                     }
                 }
                 else {

@@ -183,7 +183,7 @@ public class CameraController : MonoBehaviour
 		{
 			Transform parent = ObjectToFocus.transform.parent;
 			Vector3 origin;
-			Vector3 moveDirection = movement.VDirection == MoveVertical.None ? Vector3.up : Mathf.Sign((float)movement.VDirection) * Utilities.DirectionToVector3(Utilities.GetOppositeDirection(movement.HDirection));
+			Vector3 moveDirection = movement.VDirection == Direction.None ? Vector3.up : Mathf.Sign((float)movement.VDirection) * Utilities.DirectionToVector3(Utilities.GetOppositeDirection(movement.HDirection));
 			
 			if (parent != null)
 			{

@@ -809,7 +809,7 @@ public class VoxelChunk : MonoBehaviour
 		}
 		else
 		{
-			collision = true;
+			collision = false;
 			GetComponent<Renderer>().material = ConstructionMaterial;
 			GetComponent<Renderer>().material.SetFloat("_LerpFactor", to);
 		}
