@@ -92,6 +92,9 @@ public static class Program
 		PlayerController pc = player != null ? player.GetComponent<PlayerController>() : null;
 		if (pc != null)
 			Console.WriteLine("cube: cell " + Cell(player.transform.position) + "  phase " + pc.Phase + "  hp " + pc.HitPoints + "/" + pc.MaxHitPoints);
+		string menu = Scenes.MenuStatus();
+		if (menu != null)
+			Console.WriteLine(menu);
 		if (Host.GuiTexts.Count > 0)
 			Console.WriteLine("gui: " + string.Join(" | ", Host.GuiTexts.Distinct()));
 		for (; logShown < Host.Log.Count; logShown++)

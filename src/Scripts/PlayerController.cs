@@ -806,7 +806,7 @@ public class PlayerController : MonoBehaviour
 	{
 		yield return new WaitForSeconds(RespawnTime);
 		if(ResetSceneOnDeath)
-			Application.LoadLevel(Application.loadedLevel);
+			{ CheckpointManager.ClearResetableList(); Application.LoadLevel(Application.loadedLevel); }
 		else
 			Respawn();
 	}

@@ -312,7 +312,7 @@ public class SnakeBoss : MonoBehaviour
 			
 			if (cutscene.Segment == Body.Length)
 			{
-				cutscene.Cutscene.onTriggerEnter(null);
+				cutscene.Cutscene.onTriggerEnter(GameObject.FindWithTag("Player").GetComponent<PlayerController>());
 			}
 		}
 	}

@@ -71,7 +71,7 @@ namespace UnityEngine
 				b.StopAllCoroutines();
 		}
 
-		internal void Kill()
+		internal void Kill(bool detach = true)
 		{
 			if (destroyed)
 				return;
@@ -79,9 +79,15 @@ namespace UnityEngine
 				Deactivated();
 			if (awoken)
 				Lifecycle("OnDestroy");
-			destroyed = true;
 			if (this is MonoBehaviour b)
 				b.StopAllCoroutines();
+			if (detach)
+				Drop();
+		}
+
+		internal void Drop()
+		{
+			destroyed = true;
 			go.components.Remove(this);
 		}
 	}

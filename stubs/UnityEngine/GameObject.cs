@@ -191,9 +191,13 @@ namespace UnityEngine
 				return;
 			foreach (Transform child in transformC.children.ToArray())
 				child.go.Kill();
+			// as Unity: every component hears OnDisable/OnDestroy while its siblings are still there
 			foreach (Component c in components.ToArray())
 				if (!(c is Transform))
-					c.Kill();
+					c.Kill(false);
+			foreach (Component c in components.ToArray())
+				if (!(c is Transform))
+					c.Drop();
 			destroyed = true;
 			activeNow = false;
 			transformC.destroyed = true;

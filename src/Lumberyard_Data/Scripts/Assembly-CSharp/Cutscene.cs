@@ -34,8 +34,7 @@ public class CutsceneEvent
   public IEnumerator SetActive(Cutscene sender)
   {
     sender.BeginEvent();
-    if ((double) this.Delay > 0.0)
-      yield return (object) new WaitForSeconds(this.Delay);
+    yield return (object) new WaitForSeconds(this.Delay);
     switch (this.Type)
     {
       case CutsceneEvent.EventType.Transform:
