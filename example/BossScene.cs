@@ -25,10 +25,6 @@ public static partial class Scenes
 
 	static class BossParts
 	{
-		// Trigger volumes lie on the voxel layer, which VoxelManager.CombinedRaycast leaves to its voxel octree: the game's
-		// rays (the boss's one-cell move check, its spotlight, the cube's probes) pass them (see engine-bugs.txt).
-		const int TriggerLayer = 8;
-
 		public static void Build()
 		{
 			GameObject settings = Root("LevelSettings", Vector3.zero, "LevelSettings");
@@ -92,7 +88,6 @@ public static partial class Scenes
 			SnakeBossHead headPart = head.AddComponent<SnakeBossHead>();
 
 			GameObject tail = Part(root, "Tail", new Vector3(4, 1, 4), look);
-			tail.GetComponent<BoxCollider>().size = Vector3.one * 1.2f;
 			SnakeBossTail tailPart = tail.AddComponent<SnakeBossTail>();
 
 			Object prefab = UnityEngine.Resources.Load(SnakeBodyPath);
@@ -142,7 +137,7 @@ public static partial class Scenes
 
 		static GameObject Volume(string name, Vector3 position, Vector3 size)
 		{
-			GameObject go = Root(name, position, null, TriggerLayer);
+			GameObject go = Root(name, position);
 			BoxCollider box = go.AddComponent<BoxCollider>();
 			box.size = size;
 			box.isTrigger = true;

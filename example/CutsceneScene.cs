@@ -85,7 +85,7 @@ public static partial class Scenes
 
 		// What the screen would show of it, as log lines when a thing changes.
 		Transform camT = cam.transform, crateT = crate.transform;
-		Vector3 camLast = camT.position;
+		Vector3 camLast = camT.position, crateLast = crateT.position;
 		CutsceneWatch watch = Root("Cutscene Watch", Vector3.zero).AddComponent<CutsceneWatch>();
 		watch.Probes = new List<KeyValuePair<string, Func<string>>>
 		{
@@ -106,7 +106,12 @@ public static partial class Scenes
 				return a == null || a.clip == null ? "no clip" : a.clip.name + (a.isPlaying ? " playing" : " stopped") + (r != null ? ", loop " + r.LoopBegin + "-" + r.LoopEnd + " s" : "");
 			}),
 			Probe("lamp Pulsation", () => pulse.enabled ? "on" : "off"),
-			Probe("crate", () => "parent " + (crateT.parent != null ? crateT.parent.name : "none") + ", at " + V(crateT.position) + ", scale " + crateT.localScale.x.ToString("0.##")),
+			Probe("crate", () =>
+			{
+				bool moving = crateT.position != crateLast;
+				crateLast = crateT.position;
+				return "parent " + (crateT.parent != null ? crateT.parent.name : "none") + (moving ? ", moving" : ", at " + V(crateT.position) + " scale " + crateT.localScale.x.ToString("0.##"));
+			}),
 			Probe("bridge", () => bridge.collision ? "built" : bridge.renderer.sharedMaterial.GetFloat("_LerpFactor") > 0 ? "building" : "not built")
 		};
 	}

@@ -89,13 +89,15 @@ public static partial class Scenes
 			Unclimbable(Chunk("Wall Right", new Vector3(3, 1, 8), 1, 2, 58));
 			Unclimbable(Chunk("Wall End", new Vector3(-2, 1, 65), 5, 2, 1));
 			VoxelChunk laserBlock = Chunk("Laser Block", new Vector3(1, 1, 18), 1, 1, 1);
+			Unclimbable(laserBlock);
 			VoxelChunk bridge = Chunk("Bridge", new Vector3(-2, 0, 43), 1, 1, 2, null, null, c => c.shadeMode = VoxelChunk.VoxelShader.CONSTRUCTION);
 			Chunk("Platform", new Vector3(-1, 0, 52), 3, 1, 1, null, null, c =>
 			{
 				Platform p = c.gameObject.AddComponent<Platform>();
-				p.WayPoints = new[] { new WayPoint { Position = new Vector3(0, 0, 55), Duration = 2, Delay = 1.5f, Curve = Linear() } };
+				// rests 3 s at z 52, moves 2 s to z 55, rests 1 s, moves back: at z 52 while the level time modulo 8 is under 3
+				p.WayPoints = new[] { new WayPoint { Position = new Vector3(0, 0, 55), Duration = 2, Delay = 3, Curve = Linear() } };
 				p.Duration = 2;
-				p.Delay = 1.5f;
+				p.Delay = 1;
 			});
 
 			// Camera before the cube (PlayerController.Start asks for Camera.main); its listener is what heat plates sound for.

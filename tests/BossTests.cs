@@ -99,7 +99,7 @@ public class BossTests
 	{
 		Load();
 		Roll(KeyCode.LeftArrow, 4);
-		Roll(KeyCode.DownArrow, 5);
+		Roll(KeyCode.DownArrow, 4);
 		PlayerMotor motor = player.GetComponent<PlayerMotor>();
 		Assert.False(motor.enabled);
 		Assert.Equal(3, boss.Body.Length);
@@ -118,7 +118,7 @@ public class BossTests
 		Assert.Single(boss.Body);
 		Assert.Equal(new Vector3(6, 1, 4), boss.Tail.transform.position);
 		Roll(KeyCode.LeftArrow, 6);
-		Roll(KeyCode.DownArrow, 5);
+		Roll(KeyCode.DownArrow, 4);
 		Assert.Equal(SnakeBoss.State.Death, boss.EnemySanState);
 		Assert.True(StepUntil(() => !boss.gameObject.activeSelf, 300));
 	}

@@ -19,6 +19,18 @@ public class CutsceneTests
 		Assert.Equal(PlayerPhase.Play, player.Phase);
 	}
 
+	// Holds the key until the cube's cell reaches x, then lets it lock into the grid.
+	void Roll(KeyCode key, int x)
+	{
+		Host.KeyDown(key);
+		for (int i = 0; i < 300 && Mathf.RoundToInt(player.transform.position.x) != x; i++)
+			Host.Step();
+		Host.KeyUp(key);
+		for (int i = 0; i < 60 && player.Movement.Moving; i++)
+			Host.Step();
+		System.Console.Error.WriteLine("DBG " + player.transform.position + " " + player.Movement.Moving + " " + player.Motor.enabled);
+	}
+
 	static T Find<T>(string name) where T : Component { return GameObject.Find(name).GetComponent<T>(); }
 
 	// The widescreen bars the cutscene draws in its OnGUI (its private state).
@@ -63,12 +75,9 @@ public class CutsceneTests
 		Action<string, bool, int> mark = (what, now, frame) => { if (now && !seen.ContainsKey(what)) seen[what] = frame; };
 		bool barsFull = false;
 		int f = 0;
-		for (; f < 900 && !motor.enabled; f++)
+		for (; f < 900; f++)
 		{
 			Host.Step();
-			Assert.False(cc.enabled);
-			Assert.True(Bars(cutscene));
-			barsFull |= (float)Field(cutscene, "WidescreenProgress") == 1;
 			mark("music", bgm.clip != null && bgm.clip.name == "Cutscene Theme" && bgm.isPlaying, f);
 			mark("camera at 1st waypoint", (cam.position - new Vector3(4, 8, -5)).magnitude < 1e-3f, f);
 			mark("camera at last waypoint", (cam.position - new Vector3(6, 9, -6)).magnitude < 1e-3f, f);
@@ -78,6 +87,11 @@ public class CutsceneTests
 			mark("bridge building", bridge.renderer.sharedMaterial.GetFloat("_LerpFactor") > 0, f);
 			mark("crate lifted", crate.position.y > 4.01f, f);
 			mark("lamp on", seen.ContainsKey("lamp off") && lamp.enabled, f);
+			if (motor.enabled)
+				break;
+			Assert.False(cc.enabled);
+			Assert.True(Bars(cutscene));
+			barsFull |= (float)Field(cutscene, "WidescreenProgress") == 1;
 		}
 		mark("input back", motor.enabled, f);
 		string[] order = { "music", "camera at 1st waypoint", "camera at last waypoint", "shake", "lamp off", "crate hung", "bridge building", "crate lifted", "lamp on", "input back" };
@@ -92,12 +106,11 @@ public class CutsceneTests
 		Assert.True(bridge.collision);
 
 		// Control is back; it plays once only.
-		Engine.Hold(KeyCode.LeftArrow, 30);
-		Host.Step(20);
-		Assert.Equal(1f, player.transform.position.x, 3);
-		Engine.Hold(KeyCode.RightArrow, 30);
-		Host.Step(20);
-		Assert.Equal(2f, player.transform.position.x, 3);
+		Roll(KeyCode.LeftArrow, 1);
+		Assert.Equal(new Vector3(1, 4, 0), player.transform.position);
+		Roll(KeyCode.RightArrow, 2);
+		Assert.Equal(new Vector3(2, 4, 0), player.transform.position);
+		Host.Step(10);
 		Assert.True(motor.enabled);
 		Assert.False(Bars(cutscene));
 	}

@@ -112,6 +112,7 @@ public class LevelTests
 		for (int i = 0; i < 60 && player.Movement.Moving; i++)
 			Host.Step();
 		Vector3 saved = platform.position;   // the checkpoint took the level's state in this frame
+		Host.Step(120);
 		Roll(KeyCode.UpArrow, 12);
 		Roll(KeyCode.RightArrow, 2);
 		Assert.Equal(PlayerPhase.Death, player.Phase);
@@ -124,7 +125,7 @@ public class LevelTests
 		}
 		Assert.Equal(new Vector3(0, 1, 10), Cell);
 		Assert.Equal(1, player.HitPoints);
-		Assert.True((before - saved).magnitude > .5f);
+		Assert.True((before - saved).magnitude > 1);
 		Assert.True((platform.position - saved).magnitude < .1f);
 	}
 
