@@ -28,7 +28,6 @@ public class CutsceneTests
 		Host.KeyUp(key);
 		for (int i = 0; i < 60 && player.Movement.Moving; i++)
 			Host.Step();
-		System.Console.Error.WriteLine("DBG " + player.transform.position + " " + player.Movement.Moving + " " + player.Motor.enabled);
 	}
 
 	static T Find<T>(string name) where T : Component { return GameObject.Find(name).GetComponent<T>(); }
@@ -66,7 +65,6 @@ public class CutsceneTests
 		Host.KeyDown(KeyCode.RightArrow);
 		for (int i = 0; i < 200 && motor.enabled; i++)
 			Host.Step();
-		Host.KeyUp(KeyCode.RightArrow);
 		Assert.False(motor.enabled);
 		Assert.Equal(new Vector3(2, 4, 0), player.transform.position);
 
@@ -94,6 +92,7 @@ public class CutsceneTests
 			barsFull |= (float)Field(cutscene, "WidescreenProgress") == 1;
 		}
 		mark("input back", motor.enabled, f);
+		Host.KeyUp(KeyCode.RightArrow);   // held on through the cutscene: a key let go while the motor is off stays latched in it
 		string[] order = { "music", "camera at 1st waypoint", "camera at last waypoint", "shake", "lamp off", "crate hung", "bridge building", "crate lifted", "lamp on", "input back" };
 		Assert.Equal(order, seen.OrderBy(kv => kv.Value).Select(kv => kv.Key).ToArray());
 		Assert.True(order.Zip(order.Skip(1), (a, b) => seen[a] < seen[b] || b == "input back" && seen[a] <= seen[b]).All(x => x));
