@@ -36,17 +36,10 @@ public static partial class Scenes
 			Chunk("Arena Wall", Vector3.up, 18, 2, 18, (x, y, z) => x == 0 || z == 0 || x == 17 || z == 17).gameObject.tag = "Unclimbable";
 			Chunk("Pedestal", new Vector3(8, 1, 8), 1, 1, 1);
 
-			// STOPGAP until LevelScene.cs offers its camera and cube as calls (requests-boss.txt).
-			GameObject cam = Root("Main Camera", new Vector3(8, 7, 2), "MainCamera");
-			cam.AddComponent<Camera>();
-			cam.AddComponent<MatrixBlender>();
-			CameraController cc = cam.AddComponent<CameraController>();
-			cc.FocusType = CameraFocusType.Tag;
-			cc.TagToFocus = "Player";
-			cc.CameraOffset = new Vector3(0, 6, -6);
-			typeof(Scenes).GetNestedType("LevelParts", System.Reflection.BindingFlags.NonPublic)
-				.GetMethod("BuildPlayer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+			GameObject cam = LevelParts.BuildCamera(new Vector3(8, 7, 2));
+			LevelParts.BuildPlayer();
 			Root("LevelStart", new Vector3(8, 2, 8)).AddComponent<LevelStart>().SpawnHeight = 1;
+			Root("PauseMenu", Vector3.zero).AddComponent<PauseMenu>();
 
 			SnakeBoss boss = BuildBoss(cam.transform);
 
@@ -65,6 +58,8 @@ public static partial class Scenes
 			Zone("BossZone Far", new Vector3(8.5f, 1, 12.5f), new Vector3(16, 1, 8), 1, 4);
 
 			Root("BossWatch", Vector3.zero).AddComponent<BossWatch>().Boss = boss;
+			Tools();
+			BoxMusic();
 			Done();
 		}
 
@@ -161,8 +156,16 @@ public static partial class Scenes
 		}
 	}
 
-	// What the screen would show of the boss, as log lines when it changes: state, head cell and heading, segments,
-	// speed; and the cube's input going off and on (a cutscene).
+	static BossWatch bossWatch;
+
+	// One line telling where the boss is and how it is (for Program.Print); null outside the boss level.
+	public static string BossStatus()
+	{
+		return bossWatch == null ? null : bossWatch.Status();
+	}
+
+	// What the screen would show of the boss: its state, head and tail cells, heading, segments and speed; as log lines
+	// when the state, heading, segments or speed change, and the cube's input going off and on (a cutscene).
 	sealed class BossWatch : MonoBehaviour
 	{
 		public SnakeBoss Boss;
@@ -170,20 +173,31 @@ public static partial class Scenes
 		Direction heading;
 		bool input = true;
 
-		void LateUpdate()
+		void Awake()
+		{
+			bossWatch = this;
+		}
+
+		public string Status()
 		{
 			if (!Boss.gameObject.activeSelf)
-			{
-				Report("gone", "boss: gone");
-				return;
-			}
+				return "boss: gone";
+			return "boss: " + Boss.EnemySanState + (Boss.EnableAI ? "" : " (AI off)") + "  head " + Program.Cell(Boss.Head.transform.position)
+				+ " heading " + heading + "  tail " + Program.Cell(Boss.Tail.transform.position) + "  segments " + Boss.Body.Length + "  speed " + Boss.Speed;
+		}
+
+		void LateUpdate()
+		{
 			SnakeBossPart head = Boss.Head.GetComponent<SnakeBossPart>();
 			Vector3 step = head.NextVoxelPosition - head.LastVoxelPosition;
 			if (step != Vector3.zero)
 				heading = step.Vector3ToDirection();
-			string state = Boss.EnemySanState + (Boss.EnableAI ? "" : " (AI off)");
-			Report(state + heading + Boss.Body.Length + Boss.Speed, "boss: " + state + "  head " + Program.Cell(Boss.Head.transform.position)
-				+ " heading " + heading + "  segments " + Boss.Body.Length + "  speed " + Boss.Speed);
+			string key = Boss.gameObject.activeSelf + " " + Boss.EnemySanState + Boss.EnableAI + heading + Boss.Body.Length + Boss.Speed;
+			if (key != last)
+			{
+				last = key;
+				Debug.Log(Status());
+			}
 			GameObject player = GameObject.FindWithTag("Player");
 			PlayerMotor motor = player != null ? player.GetComponent<PlayerMotor>() : null;
 			if (motor != null && motor.enabled != input)
@@ -191,15 +205,6 @@ public static partial class Scenes
 				input = motor.enabled;
 				Debug.Log("cube: input " + (input ? "on" : "off (cutscene)"));
 			}
-		}
-
-		// The head's cell changes every step: it is reported along with the other changes only.
-		void Report(string key, string line)
-		{
-			if (key == last)
-				return;
-			last = key;
-			Debug.Log(line);
 		}
 	}
 }
