@@ -23,7 +23,7 @@ public static partial class Scenes
 	}
 
 	// The level's parts (a class of their own, so that their names stay apart from the other scenes' helpers).
-	static class LevelParts
+	internal static class LevelParts
 	{
 		static DeathRespawnEffect deathRespawnFX;
 		static GameObject trailLightFX, pushTrailFX, sleepFX, angryFX, projectile, laserTrail;
@@ -101,15 +101,7 @@ public static partial class Scenes
 			});
 
 			// Camera before the cube (PlayerController.Start asks for Camera.main); its listener is what heat plates sound for.
-			GameObject cam = Root("Main Camera", new Vector3(0, 10, -6), "MainCamera");
-			cam.AddComponent<Camera>();
-			cam.AddComponent<MatrixBlender>();
-			CameraController cc = cam.AddComponent<CameraController>();
-			cc.FocusType = CameraFocusType.Tag;
-			cc.TagToFocus = "Player";
-			cc.CameraOffset = new Vector3(0, 6, -6);
-			Child(cam, "Listener", Vector3.zero).AddComponent<AudioListener>().gameObject.tag = "AudioListener";
-
+			CameraController cc = BuildCamera(new Vector3(0, 10, -6)).GetComponent<CameraController>();
 			BuildPlayer();
 			Root("LevelStart", new Vector3(0, 4, 0)).AddComponent<LevelStart>().SpawnHeight = 1;
 			Root("BGM", Vector3.zero, "BGM").AddComponent<AudioSource>();
@@ -275,11 +267,27 @@ public static partial class Scenes
 			end.Duration = 2;
 
 			LevelCutscene();
+			Tools();
+			LevelMusic();
 			Done();
 		}
 
+		// The camera following the cube, with the listener.
+		internal static GameObject BuildCamera(Vector3 position)
+		{
+			GameObject cam = Root("Main Camera", position, "MainCamera");
+			cam.AddComponent<Camera>();
+			cam.AddComponent<MatrixBlender>();
+			CameraController cc = cam.AddComponent<CameraController>();
+			cc.FocusType = CameraFocusType.Tag;
+			cc.TagToFocus = "Player";
+			cc.CameraOffset = new Vector3(0, 6, -6);
+			Child(cam, "Listener", Vector3.zero).AddComponent<AudioListener>().gameObject.tag = "AudioListener";
+			return cam;
+		}
+
 		// The cube: tag Player, layer 12, its controller, motor, cubic movement and collider, HUD, and the light sphere inside.
-		static void BuildPlayer()
+		internal static void BuildPlayer()
 		{
 			GameObject player = Root("Player", new Vector3(0, 5, 0), "Player", 12);
 			Need<CubicCollider>(player);

@@ -146,6 +146,8 @@ public static partial class Scenes
 			mm.splashScreenTexture = Blank("Splash", 128, 72);
 			mm.publisherLogo = Blank("PublisherLogo", 64, 32);
 			mm.teamLogo = Blank("TeamLogo", 64, 32);
+			Tools();
+			MenuMusic();
 			Done();
 		}
 

@@ -30,7 +30,7 @@ public static class Program
 		return 0;
 	}
 
-	// hold <Key>[+<Key>] [frames] | press <Key> | run [frames] | click <GUI text or object name> | drag <dx> <dy> | show | quit
+	// hold <Key>[+<Key>] [frames] | press <Key> | run [frames] | live [seconds] | click <GUI text or object name> | drag <dx> <dy> | show | quit
 	public static bool Run(string line)
 	{
 		string[] w = line.Split(new[] { ' ' }, 2);
@@ -40,6 +40,14 @@ public static class Program
 			case "quit": return false;
 			case "show": return true;
 			case "run": Host.Step(Count(arg, 1)); return true;
+			case "live":
+				// frames at the game's own pace, e.g. while a browser or curl talks to the property server
+				for (int i = Count(arg, 10) * 60; i > 0; i--)
+				{
+					Host.Step(1);
+					System.Threading.Thread.Sleep(16);
+				}
+				return true;
 			case "press": Hold(arg, 1); return true;
 			case "hold":
 				string[] a = arg.Split(' ');
@@ -61,7 +69,7 @@ public static class Program
 				Host.Drag(float.Parse(d[0]), float.Parse(d[1]), 10);
 				return true;
 			default:
-				Console.WriteLine("commands: hold <Key>[+<Key>] [frames], press <Key>, run [frames], click <text|object>, drag <dx> <dy>, show, quit");
+				Console.WriteLine("commands: hold <Key>[+<Key>] [frames], press <Key>, run [frames], live [seconds], click <text|object>, drag <dx> <dy>, show, quit");
 				return true;
 		}
 	}
@@ -92,9 +100,9 @@ public static class Program
 		PlayerController pc = player != null ? player.GetComponent<PlayerController>() : null;
 		if (pc != null)
 			Console.WriteLine("cube: cell " + Cell(player.transform.position) + "  phase " + pc.Phase + "  hp " + pc.HitPoints + "/" + pc.MaxHitPoints);
-		string menu = Scenes.MenuStatus();
-		if (menu != null)
-			Console.WriteLine(menu);
+		foreach (string status in new[] { Scenes.MenuStatus(), Scenes.BossStatus(), Scenes.MusicStatus(), Scenes.EffectsStatus() })
+			if (status != null)
+				Console.WriteLine(status);
 		if (Host.GuiTexts.Count > 0)
 			Console.WriteLine("gui: " + string.Join(" | ", Host.GuiTexts.Distinct()));
 		for (; logShown < Host.Log.Count; logShown++)

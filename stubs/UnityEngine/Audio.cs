@@ -41,6 +41,7 @@ namespace UnityEngine
 		public bool playOnAwake { internal get; set; } = true;
 		public bool ignoreListenerVolume { internal get; set; }
 		public bool isPlaying { get { return playing; } }
+		internal bool Scheduled { get { return playing && scheduledStart >= 0; } }
 		public float time
 		{
 			get { return position; }
@@ -58,10 +59,16 @@ namespace UnityEngine
 		public void PlayScheduled(double time) { Play(); scheduledStart = time; }
 		public void SetScheduledEndTime(double time) { scheduledEnd = time; }
 
+		// Play on awake happens when the source wakes (as in Unity), with the clip it has then.
+		internal override void EngineMessage(string message)
+		{
+			if (message != "Awake" || started) return;
+			started = true;
+			if (playOnAwake && clip != null) Play();
+		}
+
 		internal override void EngineTick(float dt)
 		{
-			if (!started && playOnAwake && clip != null) Play();
-			started = true;
 			if (!playing) return;
 			double now = AudioSettings.dspTime;
 			if (scheduledEnd >= 0 && now >= scheduledEnd) { Stop(); return; }

@@ -181,6 +181,7 @@ namespace UnityHost
 				if (!c.destroyed && c.go.activeNow && c.IsOn)
 					try { c.EngineTick(DeltaTime); }
 					catch (Exception e) { Report(e); }
+			WillRender();
 			Gui();
 			for (int i = 0; i < doomed.Count; i++)
 				if (doomed[i].due <= Time.now)
@@ -235,6 +236,21 @@ namespace UnityHost
 			foreach (Component c in Components.ToArray())
 				if (c is MonoBehaviour b && !b.destroyed && b.go.activeNow)
 					Invoke(b, "OnLevelWasLoaded", index, true);
+		}
+
+		// Rendering: each enabled camera (Camera.current) sends OnWillRenderObject to the scripts of objects with an enabled renderer.
+		static void WillRender()
+		{
+			var cams = Components.OfType<Camera>().Where(c => !c.destroyed && c.go.activeNow && c.enabled).ToList();
+			var scripts = Components.OfType<MonoBehaviour>().Where(b => FindMethod(b.GetType(), "OnWillRenderObject", false) != null).ToList();
+			foreach (Camera cam in cams)
+			{
+				Camera.rendering = cam;
+				foreach (MonoBehaviour b in scripts)
+					if (!b.destroyed && b.go.activeNow && b.enabled && b.GetComponent<Renderer>() is Renderer r && r.enabled)
+						Invoke(b, "OnWillRenderObject");
+			}
+			Camera.rendering = null;
 		}
 
 		// OnGUI passes: the mouse event fed this frame (each after a Layout pass), then Layout + Repaint.

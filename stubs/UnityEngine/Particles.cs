@@ -69,11 +69,17 @@ namespace UnityEngine
 				if (particles[i].lifetime > 0f) this.particles.Add(particles[i]);
 		}
 
+		// Play on awake: the system plays from the moment it wakes (as in Unity), so IsAlive holds before its first tick.
+		internal override void EngineMessage(string message)
+		{
+			if (message != "Awake" || started) return;
+			started = true;
+			if (playOnAwake) { playing = true; position = pending = 0f; }
+		}
+
 		internal override void EngineTick(float dt)
 		{
 			dt *= Time.timeScale;
-			if (!started && playOnAwake) Play();
-			started = true;
 			for (int i = particles.Count - 1; i >= 0; i--)
 			{
 				Particle p = particles[i];

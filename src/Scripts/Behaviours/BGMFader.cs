@@ -103,7 +103,7 @@ public class BGMFader : MonoBehaviour
 		} else if (fadeIn) { // during fade in,
 			// adjust volume to target volume
 			float volume = audio.volume;
-			volume = FadeInInstant ? 1 : Mathf.Clamp (volume + VolumeFadeInSpeed * deltaTime, 0, targetVolume);
+			volume = FadeInInstant ? targetVolume : Mathf.Clamp (volume + VolumeFadeInSpeed * deltaTime, 0, targetVolume);
 			audio.volume = volume;
 
 			if (transform.childCount > 0) {

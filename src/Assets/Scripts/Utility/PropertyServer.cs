@@ -140,7 +140,6 @@ public class PropertyServer : MonoBehaviour
 			string compName = queryStringNVC.Get("component");
 			object component = selectedTransform.GetComponent(compName);
 			ProcessPostedData(request,component);
-			selectedTransform = null;
 		}
 		
 		StringBuilder html = new StringBuilder();
@@ -485,7 +484,7 @@ public class PropertyServer : MonoBehaviour
 		}
 		else if(propInfo != null)
 		{
-			memberValue = propInfo.GetValue(obj,null);
+			memberValue = propInfo.CanRead ? propInfo.GetValue(obj,null) : null;
 			isProperty = true;
 			
 			if(!propInfo.CanWrite)
@@ -526,7 +525,7 @@ public class PropertyServer : MonoBehaviour
 				int size = 0;
 				foreach(object element in arr)
 				{
-					GetFormContentForObject(element,sb,fullMemberName + "[" + size + "]",depth+1);
+					if(element != null) GetFormContentForObject(element,sb,fullMemberName + "[" + size + "]",depth+1);
 					size++;
 				}
 			}
