@@ -98,4 +98,11 @@ public static partial class Scenes
 		r.sharedMaterial = BlankMaterial(material ?? go.name);
 		return r;
 	}
+
+	// A component the object may have already (a RequireComponent of another brings it along).
+	public static T Need<T>(GameObject go) where T : Component
+	{
+		T c = go.GetComponent<T>();
+		return c != null ? c : go.AddComponent<T>();
+	}
 }

@@ -290,12 +290,25 @@ public static partial class Scenes
 		internal static void BuildPlayer()
 		{
 			GameObject player = Root("Player", new Vector3(0, 5, 0), "Player", 12);
+			PlayerController pc = Cube(player);
+			player.AddComponent<BoxCollider>();
+			pc.InvincibleTime = 2;
+			pc.RespawnTime = 1.5f;
+			pc.DeathRespawnFX = deathRespawnFX;
+			pc.TrailLightFX = trailLightFX;
+			pc.PushTrailFX = pushTrailFX;
+			pc.SleepFX = sleepFX;
+			pc.AngryFX = angryFX;
+		}
+
+		// What every cube has (the level's and the menu's): controller, motor, movement, collider, HUD, the light sphere.
+		internal static PlayerController Cube(GameObject player)
+		{
 			Need<CubicCollider>(player);
 			Need<CubicMovement>(player);
 			PlayerController pc = Need<PlayerController>(player);
 			Need<PlayerMotor>(player);
 			player.AddComponent<InterfaceHandler>();
-			player.AddComponent<BoxCollider>();
 			player.AddComponent<AudioSource>();
 			GameObject visual = Child(player, "Visual", Vector3.zero);
 			Renderable(visual, "Cage");
@@ -305,18 +318,10 @@ public static partial class Scenes
 			LightPulse pulse = lightSphere.AddComponent<LightPulse>();
 			pulse.RangeTo = 6;
 			pulse.IntensityTo = 2;
-
 			pc.MaxHitPoints = 3;
 			pc.LightColor = pc.SphereInnerColor = pc.SphereOuterColor = pc.EffectColor = new[] { Color.red, Color.yellow, Color.cyan };
-			pc.InvincibleTime = 2;
-			pc.RespawnTime = 1.5f;
 			pc.AerialGravity = 20;
-
-			pc.DeathRespawnFX = deathRespawnFX;
-			pc.TrailLightFX = trailLightFX;
-			pc.PushTrailFX = pushTrailFX;
-			pc.SleepFX = sleepFX;
-			pc.AngryFX = angryFX;
+			return pc;
 		}
 
 		// The tentacle sentry comes out of the left wall and rests looking down on the cell (-2, 1, 22); a cube it sees there
@@ -415,12 +420,6 @@ public static partial class Scenes
 		static AnimationCurve Linear()
 		{
 			return new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1));
-		}
-
-		static T Need<T>(GameObject go) where T : Component
-		{
-			T c = go.GetComponent<T>();
-			return c != null ? c : go.AddComponent<T>();
 		}
 	}
 }

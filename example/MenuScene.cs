@@ -209,23 +209,9 @@ public static partial class Scenes
 		static void Player(GameObject parent, Vector3 localPosition)
 		{
 			GameObject player = Child(parent, "Player", localPosition, 12);
-			player.AddComponent<CubicCollider>();
-			Need<CubicMovement>(player);
-			PlayerController pc = Need<PlayerController>(player);
-			Need<PlayerMotor>(player).enabled = false;
-			player.AddComponent<InterfaceHandler>().enabled = false;
-			player.AddComponent<AudioSource>();
-			GameObject visual = Child(player, "Visual", Vector3.zero);
-			Renderable(visual, "Cage");
-			GameObject lightSphere = Child(visual, "LightSphere", Vector3.zero);
-			Renderable(lightSphere, "LightSphere");
-			Need<Light>(lightSphere);
-			LightPulse pulse = lightSphere.AddComponent<LightPulse>();
-			pulse.RangeTo = 6;
-			pulse.IntensityTo = 2;
-			pc.MaxHitPoints = 3;
-			pc.LightColor = pc.SphereInnerColor = pc.SphereOuterColor = pc.EffectColor = new[] { Color.red, Color.yellow, Color.cyan };
-			pc.AerialGravity = 20;
+			PlayerController pc = LevelParts.Cube(player);
+			player.GetComponent<PlayerMotor>().enabled = false;
+			player.GetComponent<InterfaceHandler>().enabled = false;
 			pc.SleepFX = UnityEngine.Resources.Load("Menu/SleepFX") as GameObject;
 		}
 
@@ -234,12 +220,6 @@ public static partial class Scenes
 			Texture2D t = new Texture2D(w, h);
 			t.name = name;
 			return t;
-		}
-
-		static T Need<T>(GameObject go) where T : Component
-		{
-			T c = go.GetComponent<T>();
-			return c != null ? c : go.AddComponent<T>();
 		}
 	}
 }

@@ -19,21 +19,7 @@ public class BossTests
 		Assert.Equal(PlayerPhase.Play, player.Phase);
 	}
 
-	// Holds the arrow key until the cube's cell reaches the coordinate along the key's axis, then lets it come to rest
-	// (rolling off the pedestal it falls to the floor).
-	void Roll(KeyCode key, int to)
-	{
-		int axis = key == KeyCode.LeftArrow || key == KeyCode.RightArrow ? 0 : 2;
-		Host.KeyDown(key);
-		for (int i = 0; i < 600 && Mathf.RoundToInt(player.transform.position[axis]) != to && player.Phase == PlayerPhase.Play; i++)
-			Host.Step();
-		Host.KeyUp(key);
-		for (int i = 0, still = 0; i < 120 && still < 6; i++)
-		{
-			Host.Step();
-			still = player.Movement.Moving || !player.Grounded ? 0 : still + 1;
-		}
-	}
+	void Roll(KeyCode key, int to) { Engine.Roll(player, key, to); }
 
 	// Steps until the condition holds (at most the frames given); tells whether it did.
 	static bool StepUntil(System.Func<bool> done, int frames)

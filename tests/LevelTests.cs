@@ -22,26 +22,9 @@ public class LevelTests
 		Assert.Equal(PlayerPhase.Play, player.Phase);
 	}
 
-	// Holds the arrow key until the cube's cell reaches the coordinate along the key's axis, then lets it come to rest.
-	void Roll(KeyCode key, int to)
-	{
-		int axis = key == KeyCode.LeftArrow || key == KeyCode.RightArrow ? 0 : 2;
-		Host.KeyDown(key);
-		for (int i = 0; i < 1200 && Mathf.RoundToInt(player.transform.position[axis]) != to && player.Phase == PlayerPhase.Play; i++)
-			Host.Step();
-		Host.KeyUp(key);
-		Settle();
-	}
+	void Roll(KeyCode key, int to) { Engine.Roll(player, key, to); }
 
-	// Steps until the cube has lain still on the ground for a tenth of a second (a roll over an edge goes on by itself).
-	void Settle()
-	{
-		for (int i = 0, still = 0; i < 600 && still < 6 && player.Phase == PlayerPhase.Play; i++)
-		{
-			Host.Step();
-			still = player.Movement.Moving || !player.Grounded || player.Pushed ? 0 : still + 1;
-		}
-	}
+	void Settle() { Engine.Settle(player); }
 
 	static Transform Find(string name) { return GameObject.Find(name).transform; }
 
