@@ -26,12 +26,6 @@ public static partial class Scenes
 		return pending.Find(g => g.tag == tag);
 	}
 
-	static T Ensure<T>(GameObject go) where T : Component
-	{
-		T c = go.GetComponent<T>();
-		return c != null ? c : go.AddComponent<T>();
-	}
-
 	static void MenuMusic()
 	{
 		if (menuIntro == null)
@@ -40,7 +34,7 @@ public static partial class Scenes
 			menuLoop = Assets.Tone("Menu Loop", 4, 262);
 		}
 		GameObject bgm = PendingTagged("BGM") ?? Root("BGM", Vector3.zero, "BGM");
-		Ensure<AudioSource>(bgm).volume = .8f;
+		Need<AudioSource>(bgm).volume = .8f;
 		BGMScheduler scheduler = bgm.AddComponent<BGMScheduler>();
 		scheduler.IntroClip = menuIntro;
 		scheduler.LoopClip = menuLoop;
@@ -51,7 +45,7 @@ public static partial class Scenes
 		if (levelTheme == null)
 			levelTheme = Assets.Tone("Level Theme", 8, 220);
 		GameObject bgm = PendingTagged("BGM") ?? Root("BGM", Vector3.zero, "BGM");
-		AudioSource music = Ensure<AudioSource>(bgm);
+		AudioSource music = Need<AudioSource>(bgm);
 		music.clip = levelTheme;
 		music.volume = .8f;
 		music.playOnAwake = false; // the repeater starts it, if the Music setting is on
@@ -108,7 +102,7 @@ public static partial class Scenes
 			boxImages = Assets.Tone("Background Images", 64, 440);
 		}
 		GameObject bgm = PendingTagged("BGM") ?? Root("BGM", Vector3.zero, "BGM");
-		AudioSource music = Ensure<AudioSource>(bgm);
+		AudioSource music = Need<AudioSource>(bgm);
 		music.clip = boxTheme;
 		music.volume = .8f;
 		music.loop = true;
@@ -123,11 +117,11 @@ public static partial class Scenes
 
 		GameObject cam = PendingTagged("MainCamera");
 		if (cam != null)
-			Ensure<MobileBloom>(cam);
+			Need<MobileBloom>(cam);
 		GameObject player = PendingTagged("Player");
 		if (player != null)
 		{
-			Ensure<AudioListener>(player);
+			Need<AudioListener>(player);
 			GameObject ears = Child(player, "Listener", Vector3.zero);
 			ears.tag = "AudioListener";
 			ears.AddComponent<AudioListenerRotator>();
