@@ -4,7 +4,8 @@
 // names; a button's "Voxel" chunk, the world screen's "Player" cube on its ground). Screens lie side by side along +x:
 //   MainScreen (x 0): Continue (top), World 1, World 2, Settings, Quit (bottom row), Link (top right); the centre is free for drags
 //   World1Screen (x 40): Level_1_1 (left), Level_1_2 (right, the boss level, unlocked by 2 coin symbols), the cube below
-//   World2Screen (x 80): Level_2_1; the world is locked until world 1 holds 3 coin symbols
+//   World2Screen (x 80): no level button (the game's files hold no level of world 2); the world is locked until world 1
+//   holds 3 coin symbols
 //   LoadingScreen (y -40): the loading bar shown while a level loads
 // Also a line telling what the menu shows (MenuStatus).
 using System.Collections.Generic;
@@ -128,8 +129,7 @@ public static partial class Scenes
 			Player(world1Visible, new Vector3(0, -3, 0));
 
 			GameObject world2 = ScreenPair(screens, visible, "World2Screen", World2Pos, "World1Screen", "");
-			World(world2, 2, 3, 3, new Vector3(0, 6, 0), 90, "Level_2_1");
-			LevelButton(world2, visible, "Level_2_1", new Vector3(0, 2, 0), 0, "1");
+			World(world2, 2, 3, 3, new Vector3(0, 6, 0), 90);
 
 			GameObject loading = Child(screens, "LoadingScreen", LoadingPos);
 			Child(loading, "Camera", new Vector3(0, 0, -10));
