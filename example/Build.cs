@@ -63,9 +63,9 @@ public static partial class Scenes
 
 	// A voxel chunk whose cell (x, y, z) lies at world cell origin + (x, y, z); solid(x, y, z) tells which cells hold a block.
 	// VoxelChunk keeps its transform and mesh from OnEnable on and Resize/SetVoxel need them, so the chunk wakes first
-	// (setup may add components such as a Platform, or set fields, before that), then gets its blocks; a scene file holds
-	// them before it wakes, so the raster offset Awake takes from the default size is set anew. A chunk needs no other
-	// object at its start (only LevelSettings, if any, must be awake first), so it is not held back until Done().
+	// (setup may add components such as a Platform, or set fields, before that), then gets its size (Resize sets the
+	// raster offset for it) and blocks. A chunk needs no other object at its start (only LevelSettings, if any, must be
+	// awake first), so it is not held back until Done().
 	public static VoxelChunk Chunk(string name, Vector3 origin, int w, int h, int d, Func<int, int, int, bool> solid = null, GameObject parent = null, Action<VoxelChunk> setup = null)
 	{
 		GameObject go = new GameObject(name);
@@ -83,7 +83,6 @@ public static partial class Scenes
 				for (int z = 0; z < d; z++)
 					if (solid == null || solid(x, y, z))
 						chunk.SetVoxel((uint)x, (uint)y, (uint)z, VoxelChunk.BlockType.SOLID);
-		chunk.RasterOffset = new Vector3((w + 1) % 2, (h + 1) % 2, (d + 1) % 2) * 0.5f;
 		go.transform.position = origin + new Vector3(w - 1, h - 1, d - 1) * 0.5f;
 		if (parent != null)
 			go.transform.parent = parent.transform;

@@ -50,8 +50,8 @@ public static class Program
 				return true;
 			case "press": Hold(arg, 1); return true;
 			case "hold":
-				string[] a = arg.Split(' ');
-				Hold(a[0], a.Length > 1 ? int.Parse(a[1]) : 30);
+				string[] a = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				Hold(a.Length > 0 ? a[0] : "", a.Length > 1 ? Count(a[1], 30) : 30);
 				return true;
 			case "click":
 				if (!Host.ClickGui(arg))
@@ -65,8 +65,12 @@ public static class Program
 				Host.Step(2);
 				return true;
 			case "drag":
-				string[] d = arg.Split(' ');
-				Host.Drag(float.Parse(d[0]), float.Parse(d[1]), 10);
+				string[] d = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				float dx, dy;
+				if (d.Length == 2 && float.TryParse(d[0], out dx) && float.TryParse(d[1], out dy))
+					Host.Drag(dx, dy, 10);
+				else
+					Console.WriteLine("drag needs two numbers: drag <dx> <dy>");
 				return true;
 			default:
 				Console.WriteLine("commands: hold <Key>[+<Key>] [frames], press <Key>, run [frames], live [seconds], click <text|object>, drag <dx> <dy>, show, quit");
@@ -82,6 +86,13 @@ public static class Program
 
 	static void Hold(string keys, int frames)
 	{
+		KeyCode code;
+		string bad = keys.Split('+').FirstOrDefault(k => !Enum.TryParse(k, true, out code) || int.TryParse(k, out _));
+		if (bad != null)
+		{
+			Console.WriteLine("no such key: \"" + bad + "\" (Unity KeyCode names: UpArrow, Escape, P, ...)");
+			return;
+		}
 		KeyCode[] codes = keys.Split('+').Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k, true)).ToArray();
 		foreach (KeyCode k in codes)
 			Host.KeyDown(k);

@@ -144,6 +144,21 @@ public class AudioTests
 		Host.Step(30);
 		Assert.True(music.isPlaying && music.time > at);
 		Assert.True(bloom.enabled);
+
+		// a screen that found no cube (nothing tagged Player at its start) plays and stops all the same
+		GameObject player = GameObject.FindWithTag("Player");
+		player.tag = "Untagged";
+		GameObject screen = Scenes.Root("Second Screen", Vector3.zero);
+		Scenes.Renderable(screen).sharedMaterial.mainTexture = Assets.Movie("Second Video", 20);
+		screen.AddComponent<AudioListener>();
+		screen.AddComponent<MovieTextureScript>();
+		Scenes.Done();
+		Host.Step(1);
+		player.tag = "Player";
+		int logged = Host.Log.Count;
+		Engine.Hold(KeyCode.P, 1);
+		Engine.Hold(KeyCode.P, 1);
+		Assert.Empty(Host.Log.Skip(logged).Where(l => l.StartsWith("exception")));
 	}
 
 	[Fact]

@@ -71,7 +71,7 @@ public class CutsceneTests
 		// Frame by frame: when each event's effect is first seen, and that input, camera controller and bars stay off/on.
 		var seen = new Dictionary<string, int>();
 		Action<string, bool, int> mark = (what, now, frame) => { if (now && !seen.ContainsKey(what)) seen[what] = frame; };
-		bool barsFull = false;
+		bool barsFull = false, lastLeg = false;
 		int f = 0;
 		for (; f < 900; f++)
 		{
@@ -85,6 +85,9 @@ public class CutsceneTests
 			mark("bridge building", bridge.renderer.sharedMaterial.GetFloat("_LerpFactor") > 0, f);
 			mark("crate lifted", crate.position.y > 4.01f, f);
 			mark("lamp on", seen.ContainsKey("lamp off") && lamp.enabled, f);
+			lastLeg |= (cam.position - new Vector3(8, 7, -3)).magnitude < 1e-3f;
+			if (lastLeg && !seen.ContainsKey("shake") && (cam.position - new Vector3(8, 7, -3)).magnitude > 1e-3f)
+				Assert.True(Vector3.Angle(cam.forward, player.transform.position - cam.position) < 1);   // the last leg looks at the cube by its tag
 			if (motor.enabled)
 				break;
 			Assert.False(cc.enabled);
@@ -120,7 +123,7 @@ public class CutsceneTests
 		Load();
 		GameObject a = new GameObject("A"), b = new GameObject("B"), c = new GameObject("C"), d = new GameObject("D");
 		Pulsation lamp = Find<Pulsation>("Cutscene Lamp");
-		Play(Parent(a, b), Parent(c, a), new CutsceneEvent { Type = CutsceneEvent.EventType.MultiEvent, MultiEvent = new CutsceneMultiEvent { Events = new[] {
+		Cutscene cutscene = Play(Parent(a, b), Parent(c, a), new CutsceneEvent { Type = CutsceneEvent.EventType.MultiEvent, MultiEvent = new CutsceneMultiEvent { Events = new[] {
 			new CutsceneEvent { Type = CutsceneEvent.EventType.ToggleComponentEvent, ToggleComponentEvent = new CutsceneToggleComponentEvent { Object = lamp.gameObject, ComponentName = "Pulsation" } },
 			Parent(d, c) } } });
 		Assert.False(player.Motor.enabled);
@@ -130,6 +133,8 @@ public class CutsceneTests
 		Assert.False(lamp.enabled);
 		Assert.Equal(c.transform, d.transform.parent);
 		Assert.True(player.Motor.enabled);
+		Host.Step(120);   // the events ended before the bars were full: they fade out all the same
+		Assert.False(Bars(cutscene));
 	}
 
 	[Fact]

@@ -84,6 +84,19 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void L2_ACoinWithoutAShadowIsCountedAndGone()
+	{
+		Load();
+		Transform coin = Object.FindObjectsOfType(typeof(Collectable)).Cast<Collectable>().First(c => c.transform.position == new Vector3(0, 4, 2)).transform;
+		GameObject copy = (GameObject)Object.Instantiate(coin.gameObject, new Vector3(1, 4, 0), Quaternion.identity);
+		Assert.Null(copy.transform.FindChild("Shadow"));   // the shadow manager has moved the coin's shadow onto the ground
+		Roll(KeyCode.RightArrow, 1);
+		Host.Step(90);
+		Assert.Equal(1, player.Interface.Collectables);
+		Assert.True(copy == null);
+	}
+
+	[Fact]
 	public void L3_L4_ASpikeKillsTheCubeWhichComesBackAtTheCheckpointWithThePlatformReset()
 	{
 		Load();
@@ -110,6 +123,47 @@ public class LevelTests
 		Assert.Equal(1, player.HitPoints);
 		Assert.True((before - saved).magnitude > 1);
 		Assert.True((platform.position - saved).magnitude < .1f);
+	}
+
+	[Fact]
+	public void L3_HeatPlateGroupsKeepTheirOwnColourAndAGroupWithoutPlatesRuns()
+	{
+		Load();
+		Material level = GameObject.Find("HeatPlate").renderer.sharedMaterial;
+		Color colour = level.color;
+		GameObject red = Scenes.Root("Red Heat", new Vector3(4, 1, 16));
+		red.AddComponent<AudioSource>();
+		Scenes.Renderable(Scenes.Child(red, "RedPlate", Vector3.zero)).sharedMaterial.color = Color.red;
+		red.transform.FindChild("RedPlate").gameObject.AddComponent<HeatPlate>();
+		red.AddComponent<HeatPlateParent>();
+		Scenes.Root("Empty Heat", new Vector3(6, 1, 16)).AddComponent<AudioSource>().gameObject.AddComponent<HeatPlateParent>();
+		int logged = Host.Log.Count;
+		Scenes.Done();
+		Host.Step(360);
+		Assert.Empty(Host.Log.Skip(logged).Where(l => l.StartsWith("exception")));
+		Assert.Equal(new Vector3(colour.r, colour.g, colour.b), new Vector3(level.color.r, level.color.g, level.color.b));
+		Assert.Equal(Color.red.g, red.transform.FindChild("RedPlate").renderer.sharedMaterial.color.g);
+	}
+
+	[Fact]
+	public void L3_ATentacleGoesThroughEverySegmentOfASplineState()
+	{
+		Load();
+		GameObject head = Scenes.Root("Spline Tentacle", Vector3.zero);
+		Scenes.Child(Scenes.Child(head, "Bone", Vector3.zero), "Tip", Vector3.zero);
+		TentacleMovement move = head.AddComponent<TentacleMovement>();
+		System.Func<int, TentacleMovement.WayPoint> pose = x => new TentacleMovement.WayPoint
+		{
+			ControlPoints = new[] { new Vector3(x, 0, 0), new Vector3(x, 1, 0), new Vector3(x, 2, 0), new Vector3(x, 3, 0) },
+			Curve = AnimationCurve.EaseInOut(0, 0, 1, 1),
+			Duration = .5f
+		};
+		move.CurrentPosition = new Vector3[4];
+		move.States = new[] { new TentacleMovement.State { WayPoints = new[] { pose(0), pose(1) } },
+			new TentacleMovement.State { SplineInterpolation = true, WayPoints = Enumerable.Range(0, 7).Select(pose).ToArray() } };
+		Scenes.Done();
+		Host.Step(240);
+		Assert.Equal(new Vector3(6, 0, 0), move.Position);
 	}
 
 	[Fact]
@@ -164,6 +218,18 @@ public class LevelTests
 		button.Activate(false);
 		Assert.Equal(-.5f, model.localPosition.y, 3);
 		Assert.Equal(1f, glow.GetColor("_SecondColor").a, 3);
+	}
+
+	[Fact]
+	public void L7_ChunksOfEachThemeBuildWithThatThemesMaterial()
+	{
+		Load();
+		VoxelChunk ice = Scenes.Chunk("Ice", new Vector3(9, 0, 0), 1, 1, 1, null, null, c => c.voxelTheme = VoxelChunk.VoxelTheme.ICE);
+		VoxelChunk lava = Scenes.Chunk("Lava", new Vector3(11, 0, 0), 1, 1, 1, null, null, c => c.voxelTheme = VoxelChunk.VoxelTheme.LAVA);
+		ice.Construct();
+		lava.Construct();
+		Assert.Same(Resources.Load("Materials/Voxel/ICE/Voxel"), ice.renderer.sharedMaterial);
+		Assert.Same(Resources.Load("Materials/Voxel/LAVA/Voxel"), lava.renderer.sharedMaterial);
 	}
 
 	[Fact]

@@ -1,5 +1,6 @@
 // The tools: D1 the property server of the start program's scenes, answering over HTTP on a port given to the test
 // (frames run while a request waits, as the server answers in Update), and U1 the prefab pool (no caller in the game).
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -61,6 +62,12 @@ public class ToolsTests
 			Assert.Equal(3, pc.HitPoints);
 			Assert.False(hud.Visible);
 			Assert.Contains("name=\"HitPoints\" value=\"3\"", Send(HttpMethod.Get, url + "/Inspect?objId=" + id));
+
+			// a value that doesn't convert changes nothing, and the server goes on answering
+			int logged = Host.Log.Count;
+			Assert.Contains("name=\"HitPoints\" value=\"3\"", Send(HttpMethod.Post, url + "/Inspect?objId=" + id + "&component=PlayerController", "HitPoints=three&Phase=Nowhere"));
+			Assert.Empty(Host.Log.Skip(logged).Where(l => l.StartsWith("exception")));
+			Assert.Contains(">Main Camera<", Send(HttpMethod.Get, url + "/"));
 		}
 		finally
 		{

@@ -171,10 +171,10 @@ public class MenuManager : MonoBehaviour
 
 	public IEnumerator LoadLevel(string LevelName)
 	{
-		this.isClickable = false;
 		CheckpointManager.ClearResetableList();
 		AsyncOperation op = Application.LoadLevelAsync(LevelName);
 		this.SetScreen("LoadingScreen", true, true);
+		this.isClickable = false;
 		Transform LoadingPlane = this.screenRoot.FindChild("LoadingScreen").FindChild("LoadingPlane");
 		Color col = LoadingPlane.renderer.material.color;
 		col.a = 1f;
@@ -355,7 +355,10 @@ public class MenuManager : MonoBehaviour
 		}
 		Transform[] coins = new Transform[numCoins];
 		Transform coinParent = new GameObject().transform;
-		coinParent.parent = pc.transform;
+		if (pc != null)
+		{
+			coinParent.parent = pc.transform;
+		}
 		coinParent.localPosition = Vector3.zero;
 		coinParent.localRotation = Quaternion.identity;
 		float angleStepSize = 1f / (float)numCoins * 6.28318548f;
@@ -575,7 +578,7 @@ public class MenuManager : MonoBehaviour
 		this.isClickable = true;
 		base.StopCoroutine("MoveCamera");
 		base.StopCoroutine("FadeHierarchy");
-		MenuScreen curScreenScript = newScreen.GetComponent<MenuScreen>();
+		MenuScreen curScreenScript = newScreen ? newScreen.GetComponent<MenuScreen>() : null;
 		if (curScreenScript)
 		{
 			if (curScreenScript.PreviousScreen.Length != 0)

@@ -626,8 +626,8 @@ public class PlayerController : MonoBehaviour
 				return;
 			pushed = value;
 			Movement.GridInterpolation = !value;
-			if(!value)
-				PushTrail = null;
+			if(!value && PushTrail != null)
+				UpdatePushTrail(PushHDirection, PushVDirection);
 		}
 	}
 
@@ -1005,6 +1005,7 @@ public class PlayerController : MonoBehaviour
 				
 				// lerp color
 				colValue1 += step;
+				colValue2 += step;
 				if(t >= 1f)
 				{
 					// animate light
@@ -1625,6 +1626,7 @@ public class PlayerController : MonoBehaviour
 								Pushed = false;
 								Movement.Velocity = 0f;
 								position += CurrentPushDirection * currentStepLength;
+								transform.position = position;
 								AerialVelocity = new Vector3(0f, -PushVelocity, 0f);
 								return;
 							}

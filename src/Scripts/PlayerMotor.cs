@@ -477,8 +477,6 @@ public class PlayerMotor : MonoBehaviour
 
     void CheckOnScreenInput(Vector2 touchPos)
     {
-        InputUp = InputDown = InputLeft = InputRight = false;
-
         pcComponent.TargetVelocity = pcComponent.MaxVelocity;
 
         if (InputVisible)
@@ -514,6 +512,7 @@ public class PlayerMotor : MonoBehaviour
             switch (CurrentInputMode)
             {
                 case InputMode.GamePad:
+                    InputUp = InputDown = InputLeft = InputRight = false;
                     for (int i = 0; i < Input.touchCount; i++)
                     {
                         Vector2 localPos = Input.touches[i].position;
@@ -537,19 +536,19 @@ public class PlayerMotor : MonoBehaviour
             pcComponent.Acceleration	= backupAcceleration;
         }
 
-            if (Input.GetKeyUp(KeyUp) && InputVisibleUp)
+            if (Input.GetKeyUp(KeyUp))
             {
                 InputUp = false;
             }
-            if (Input.GetKeyUp(KeyDown) && InputVisibleDown)
+            if (Input.GetKeyUp(KeyDown))
             {
                 InputDown = false;
             }
-            if (Input.GetKeyUp(KeyLeft) && InputVisibleLeft)
+            if (Input.GetKeyUp(KeyLeft))
             {
                 InputLeft = false;
             }
-            if (Input.GetKeyUp(KeyRight) && InputVisibleRight)
+            if (Input.GetKeyUp(KeyRight))
             {
                 InputRight = false;
             }

@@ -51,4 +51,13 @@ public class TraillightFX : MonoBehaviour
 		if(strength <= 0f)
 			Destroy(gameObject);
 	}
+
+	// the instanced copies of the materials go with the mark
+	void OnDestroy()
+	{
+		if(Materials == null)
+			return;
+		foreach(Material material in Materials)
+			Destroy(material);
+	}
 }

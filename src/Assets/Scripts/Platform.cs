@@ -165,6 +165,8 @@ public class Platform : MonoBehaviour, IResetable
 				obj.transform.parent = this.transform.parent;
 				WayPointTransforms[i] = obj.transform;
 			}
+			if(UseTotalDuration)
+				CalcWayPointDurations();
 			if(!WayPoints[0].RequiresTrigger)
 			{
 				SetWaypoint(0);
@@ -179,9 +181,6 @@ public class Platform : MonoBehaviour, IResetable
 			CurrentParenting = this.Parenting;
 		}
 
-		if(UseTotalDuration)
-			CalcWayPointDurations();
-		
 		SaveState();
 	}
 

@@ -171,7 +171,7 @@ public class LazerSocket : MonoBehaviour
                 HitGlowObj.SetActive(false);
             }
             Trail = null;
-			range = Range;
+			range = Range < 0 ? 50 : Range;
 		}
 
         if(height != range)

@@ -52,7 +52,7 @@ public class HeatPlateParent : MonoBehaviour, IResetable
 	private static Texture		PrewarmTex3;
 	private static Texture		HeatTex;
 	
-	private static Color		MaterialColor;
+	private Color				MaterialColor;
 	private Material			commonMaterial;
 	private Transform			AudioListenerTransform;
 	private Vector3				RelativeCenterPosition;
@@ -128,7 +128,8 @@ public class HeatPlateParent : MonoBehaviour, IResetable
 		if (!HeatTex)
 			HeatTex = Resources.Load("Textures/Traps/tex_heatplate") as Texture;
 		
-		MaterialColor = commonMaterial.color;
+		if (commonMaterial)
+			MaterialColor = commonMaterial.color;
 		UpdateAlpha(0);
 	}
 	
@@ -175,7 +176,8 @@ public class HeatPlateParent : MonoBehaviour, IResetable
 	{
 		Color matCol = MaterialColor;
 		matCol.a = alpha;
-		commonMaterial.color = matCol;
+		if (commonMaterial)
+			commonMaterial.color = matCol;
 	}
 	
 	IEnumerator HeatDelay()
@@ -211,7 +213,8 @@ public class HeatPlateParent : MonoBehaviour, IResetable
 	{
 		int lastDirection = +1;
 		
-		commonMaterial.mainTexture = PrewarmTex1;
+		if (commonMaterial)
+			commonMaterial.mainTexture = PrewarmTex1;
 		int currentTex = 1;
 		
 		while (true)
@@ -223,7 +226,7 @@ public class HeatPlateParent : MonoBehaviour, IResetable
 			
 			int currentDirection = (int)Mathf.Sign( (3*Mathf.PI) * Mathf.Sin(18.8495f*t));
 			
-			if (lastDirection == -1 && currentDirection == +1)
+			if (commonMaterial && lastDirection == -1 && currentDirection == +1)
 			{
 				switch (++currentTex)
 				{
@@ -253,7 +256,8 @@ public class HeatPlateParent : MonoBehaviour, IResetable
 	
 	IEnumerator HeatActive()
 	{
-		commonMaterial.mainTexture = HeatTex;
+		if (commonMaterial)
+			commonMaterial.mainTexture = HeatTex;
 		
 		while (true)
 		{

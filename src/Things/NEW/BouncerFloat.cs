@@ -45,6 +45,7 @@ public class BouncerFloat : MonoBehaviour
     public void StartStandbyAnimation()
     {
         StopAllCoroutines();
+        isLaunching = false;
         StartCoroutine(PlayStandbyAnimation());
     }
 

@@ -108,7 +108,10 @@ public class PropertyServer : MonoBehaviour
 	
 	void ListenerCallback(IAsyncResult result)
 	{
-		HttpListenerContext context = httpListener.EndGetContext(result);
+		HttpListener listener = (HttpListener)result.AsyncState;
+		if(!listener.IsListening)
+			return;
+		HttpListenerContext context = listener.EndGetContext(result);
 		
 		lock(tasks)
 		{
@@ -233,7 +236,6 @@ public class PropertyServer : MonoBehaviour
 
 		string body = reader.ReadToEnd();
 		
-		body = WWW.UnEscapeURL(body);
 		request.InputStream.Close();
 		reader.Close();
 			
@@ -244,8 +246,8 @@ public class PropertyServer : MonoBehaviour
 			if(first == -1)
 				continue;
 			
-			string key = field.Substring(0,first);
-			string value = field.Substring(first+1);
+			string key = WWW.UnEscapeURL(field.Substring(0,first));
+			string value = WWW.UnEscapeURL(field.Substring(first+1));
 			
 	        SetMemberValue(selected, key, value);
 		}
@@ -341,13 +343,20 @@ public class PropertyServer : MonoBehaviour
 				object newValue = null;
 				if(i == members.Count-1)
 				{
-					if(type.IsEnum)
+					try
 					{
-						newValue = Enum.Parse(type, valueString);
+						if(type.IsEnum)
+						{
+							newValue = Enum.Parse(type, valueString);
+						}
+						else
+						{
+							newValue = Convert.ChangeType(valueString,type);
+						}
 					}
-					else
+					catch(Exception)
 					{
-						newValue = Convert.ChangeType(valueString,type);
+						return false;
 					}
 				}
 				else if(type.IsValueType)

@@ -258,7 +258,7 @@ public partial class CubicCollider : MonoBehaviour {
         Vector3 LeftEdgeVector  = ParentRotation * Quaternion.AngleAxis(-AngleThreshold, RightVector) * LocalOffset;
         Vector3 RightEdgeVector = ParentRotation * Quaternion.AngleAxis( AngleThreshold, RightVector) * LocalOffset;
         Collisions.Clear();
-        Collisions.Add(new CubicCollision(this.gameObject, transform.position, LocalOffset,  CubeDiag));
+        Collisions.Add(new CubicCollision(this.gameObject, transform.position, WorldOffset,  CubeDiag));
         Collisions.Add(new CubicCollision(this.gameObject, transform.position, LeftEdgeVector, CubeDiag + 0.1f));
         Collisions.Add(new CubicCollision(this.gameObject, transform.position, RightEdgeVector, CubeDiag + 0.1f));
         FinalCollision = CubicCollision.GetShortestCollision(Collisions);

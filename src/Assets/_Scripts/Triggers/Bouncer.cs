@@ -22,10 +22,10 @@ public class Bouncer : Trigger
 	    {
             RenderUtilities.CreateLineMaterial();
             RenderUtilities.DrawBox(collider.bounds.center, transform.rotation, Color.cyan, collider.size);
-	    }
 
-        RenderUtilities.DrawUpperHalfOval(collider.bounds.center, transform.rotation, Color.cyan, JumpLength, JumpHeight);
-        RenderUtilities.DrawUpperHalfOval(collider.bounds.center, transform.rotation * new Quaternion(0, 0.7071068f, 0, 0.7071068f), Color.cyan, JumpLength, JumpHeight);
+            RenderUtilities.DrawUpperHalfOval(collider.bounds.center, transform.rotation, Color.cyan, JumpLength, JumpHeight);
+            RenderUtilities.DrawUpperHalfOval(collider.bounds.center, transform.rotation * new Quaternion(0, 0.7071068f, 0, 0.7071068f), Color.cyan, JumpLength, JumpHeight);
+	    }
     }
 
     public override void onTriggerEnter(System.Object sender)

@@ -29,6 +29,7 @@ public class CutsceneEvent
     this.ParentEvent = (CutsceneParentEvent) null;
     this.ToggleComponentEvent = (CutsceneToggleComponentEvent) null;
     this.MultiEvent = (CutsceneMultiEvent) null;
+    this.TriggerEvent = (CutsceneTriggerEvent) null;
   }
 
   public IEnumerator SetActive(Cutscene sender)

@@ -88,9 +88,10 @@ public class CutsceneTransformEvent
             else
               this.Object.transform.rotation = Quaternion.Lerp(Rotation, Quaternion.LookRotation(focusObject.transform.position - this.Object.transform.position), this.DefaultRotationCurve.Evaluate(time));
           }
-          else if (CurrentWayPoint.FocusMode == CameraFocusType.Tag && ((UnityEngine.Object) CurrentWayPoint.FocusObject == (UnityEngine.Object) null || !CurrentWayPoint.FocusObject.tag.Equals(CurrentWayPoint.FocusObjectTag)))
+          else if (CurrentWayPoint.FocusMode == CameraFocusType.Tag)
           {
-            CurrentWayPoint.FocusObject = GameObject.FindGameObjectWithTag(CurrentWayPoint.FocusObjectTag);
+            if ((UnityEngine.Object) CurrentWayPoint.FocusObject == (UnityEngine.Object) null || !CurrentWayPoint.FocusObject.tag.Equals(CurrentWayPoint.FocusObjectTag))
+              CurrentWayPoint.FocusObject = GameObject.FindGameObjectWithTag(CurrentWayPoint.FocusObjectTag);
             if ((UnityEngine.Object) CurrentWayPoint.FocusObject != (UnityEngine.Object) null)
               this.Object.transform.LookAt(CurrentWayPoint.FocusObject.transform.position);
           }

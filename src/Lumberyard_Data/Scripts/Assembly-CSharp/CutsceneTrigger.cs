@@ -39,8 +39,9 @@ public class Cutscene : Trigger
     --this.ActiveEvents;
     if (this.ActiveEvents != 0)
       return;
+    this.StopCoroutine("FadeWidescreen");
     if (this.WidescreenMode)
-      this.StartCoroutine(this.FadeWidescreen(false));
+      this.StartCoroutine("FadeWidescreen", false);
     if (this.DisablePlayerInput)
     {
       GameObject objectWithTag = GameObject.FindWithTag("Player");
@@ -97,7 +98,8 @@ public class Cutscene : Trigger
     if (this.WidescreenMode)
     {
       this.DrawWidescreenBoxes = true;
-      this.StartCoroutine(this.FadeWidescreen(true));
+      this.StopCoroutine("FadeWidescreen");
+      this.StartCoroutine("FadeWidescreen", true);
     }
     if (this.DisablePlayerInput)
     {

@@ -16,6 +16,7 @@ public class Pulsation : MonoBehaviour
       if (this.Colors.Length == 1)
         this.renderer.material.color = this.Colors[0];
       Object.Destroy((Object) this);
+      return;
     }
     this.ColorCounter = 0.0f;
     this.CurrentIndex = 0;

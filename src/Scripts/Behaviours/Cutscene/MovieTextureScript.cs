@@ -36,13 +36,13 @@ public class MovieTextureScript : MonoBehaviour {
 		if (Input.GetKeyDown (KeyCode.P)) {
 			if(!Movie.isPlaying && BGM.isPlaying){ // when play Movie Texture
 				Bloom.enabled = false;
-				Listener.enabled = false;
+				if (Listener) Listener.enabled = false;
 				OwnListener.enabled = true;
 				BGM.Pause (); // music pause
 				Movie.Play ();
 			} else { // when playing only music
 				Bloom.enabled = true;
-				Listener.enabled = true;
+				if (Listener) Listener.enabled = true;
 				OwnListener.enabled = false;
 				BGM.Play ();
 				Movie.Pause ();

@@ -279,7 +279,7 @@ public class SnakeBossPart : MonoBehaviour {
 			yield return null;
 		}
 
-		transform.rotation = StartRot;
+		VisualTransform.rotation = StartRot;
 	}
 
 	/// <summary>
@@ -310,6 +310,6 @@ public class SnakeBossPart : MonoBehaviour {
 			yield return null;
 		}
 		
-		transform.rotation = StartRot;
+		VisualTransform.rotation = StartRot;
 	}
 }

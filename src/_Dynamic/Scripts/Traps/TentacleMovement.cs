@@ -190,6 +190,8 @@ public class TentacleMovement : MonoBehaviour, IResetable
                     WayPointDirection = 1;
                     CurrentWayPointIndex = NextWayPointIndex;
                 }
+                else
+                    CurrentWayPointIndex = NextWayPointIndex;
 
             } else {
                 WayPoint CurrentWayPoint = CurrentState.WayPoints[CurrentWayPointIndex];

@@ -110,7 +110,7 @@ public class Collectable : Trigger
 		
 		if (DynamicShadow) CollectableShadowManager.Instance.RemoveFromList(transform);
 		
-		Destroy(ShadowTransform.gameObject);
+		if (ShadowTransform) Destroy(ShadowTransform.gameObject);
 
 		int numCoins = superCoin ? 5 : 1;
 		

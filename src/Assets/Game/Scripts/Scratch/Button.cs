@@ -74,7 +74,7 @@ public class Button : MonoBehaviour
 				FXMaterial.SetColor("_SecondColor", NewColor);
 				ButtonMaterial.color = Color.Lerp(ButtonTriggeredColor, ButtonColor, Counter);
 				
-				if (Counter == 1.0f) break;
+				if (Counter == 0.0f) break;
 				yield return null;
 			}
 		}

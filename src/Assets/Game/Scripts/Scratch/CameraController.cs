@@ -86,6 +86,7 @@ public class CameraController : MonoBehaviour
 	public void ChangeView()
 	{
 		StopCoroutine("Interpolate");
+		Interpolating = false;
 		
 		if (Duration == 0)
 		{
@@ -102,7 +103,7 @@ public class CameraController : MonoBehaviour
 			LastOffset = CurrentOffset = NextOffset = CameraOffset;
 			LastRotation = CurrentRotation = NextRotation = Quaternion.LookRotation(-NextOffset, Vector3.up);
 			
-			transform.position = ObjectToFocus.transform.localPosition + CurrentOffset;
+			transform.position = ObjectToFocus.transform.position + CurrentOffset;
 			transform.rotation = CurrentRotation;
 			
 			Aspect = (float)Screen.width / (float)Screen.height;

@@ -71,6 +71,8 @@ public class CubeMenuItem : MonoBehaviour {
         t += speed * Time.deltaTime;
         t = Mathf.Clamp01(t);
         renderer.material.SetFloat("_Fade", t);
+        if (voxelChunk)
+          voxelChunk.FadeOutline(t);
         yield return 0;
       } while (speed > 0 ? t < 1 : t > 0);
     }

@@ -662,8 +662,8 @@ public class VoxelChunk : MonoBehaviour
 
 	private static float outlineWidth = 0.03f;
 
-	private static Material SolidMaterial;
-	private static Material ConstructionMaterial;
+	private Material SolidMaterial;
+	private Material ConstructionMaterial;
 
 	bool createOutline = false;
     GameObject outlineChild;
@@ -2060,6 +2060,7 @@ public class VoxelChunk : MonoBehaviour
 		transform.position = GetNewPosition(newWidth, newHeight, newDepth);
 
 		voxelData.Resize(newWidth, newHeight, newDepth);
+		RasterOffset = new Vector3((voxelData.Width + 1) % 2, (voxelData.Height + 1) % 2, (voxelData.Depth + 1) % 2) * 0.5f;
 
 		bounds = new Bounds(new Vector3(voxelData.Width/2.0f, voxelData.Height / 2.0f, voxelData.Depth / 2.0f), new Vector3(voxelData.Width, voxelData.Height, voxelData.Depth));
 		RefreshMesh();
@@ -2131,7 +2132,7 @@ public class VoxelChunk : MonoBehaviour
         else
         {
             float boundDistance;
-            if (!bounds.IntersectRay(new Ray(origin, direction), out boundDistance) || boundDistance > maxDistance)
+            if (!bounds.IntersectRay(new Ray(origin, direction), out boundDistance) || Vector3.Scale(boundDistance * direction, scale).magnitude > maxDistance)
             {
                 return false;
             }
