@@ -158,7 +158,7 @@ public class AudioTests
 		int logged = Host.Log.Count;
 		Engine.Hold(KeyCode.P, 1);
 		Engine.Hold(KeyCode.P, 1);
-		Assert.Empty(Host.Log.Skip(logged).Where(l => l.StartsWith("exception")));
+		Assert.DoesNotContain(Host.Log.Skip(logged), l => l.StartsWith("exception"));
 	}
 
 	[Fact]

@@ -140,7 +140,7 @@ public class LevelTests
 		int logged = Host.Log.Count;
 		Scenes.Done();
 		Host.Step(360);
-		Assert.Empty(Host.Log.Skip(logged).Where(l => l.StartsWith("exception")));
+		Assert.DoesNotContain(Host.Log.Skip(logged), l => l.StartsWith("exception"));
 		Assert.Equal(new Vector3(colour.r, colour.g, colour.b), new Vector3(level.color.r, level.color.g, level.color.b));
 		Assert.Equal(Color.red.g, red.transform.FindChild("RedPlate").renderer.sharedMaterial.color.g);
 	}

@@ -66,7 +66,7 @@ public class ToolsTests
 			// a value that doesn't convert changes nothing, and the server goes on answering
 			int logged = Host.Log.Count;
 			Assert.Contains("name=\"HitPoints\" value=\"3\"", Send(HttpMethod.Post, url + "/Inspect?objId=" + id + "&component=PlayerController", "HitPoints=three&Phase=Nowhere"));
-			Assert.Empty(Host.Log.Skip(logged).Where(l => l.StartsWith("exception")));
+			Assert.DoesNotContain(Host.Log.Skip(logged), l => l.StartsWith("exception"));
 			Assert.Contains(">Main Camera<", Send(HttpMethod.Get, url + "/"));
 		}
 		finally
