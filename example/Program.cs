@@ -86,14 +86,17 @@ public static class Program
 
 	static void Hold(string keys, int frames)
 	{
-		KeyCode code;
-		string bad = keys.Split('+').FirstOrDefault(k => !Enum.TryParse(k, true, out code) || int.TryParse(k, out _));
-		if (bad != null)
+		List<KeyCode> codes = new List<KeyCode>();
+		foreach (string k in keys.Split('+'))
 		{
-			Console.WriteLine("no such key: \"" + bad + "\" (Unity KeyCode names: UpArrow, Escape, P, ...)");
-			return;
+			KeyCode code;
+			if (!Enum.TryParse(k, true, out code) || int.TryParse(k, out _))
+			{
+				Console.WriteLine("no such key: \"" + k + "\" (Unity KeyCode names: UpArrow, Escape, P, ...)");
+				return;
+			}
+			codes.Add(code);
 		}
-		KeyCode[] codes = keys.Split('+').Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k, true)).ToArray();
 		foreach (KeyCode k in codes)
 			Host.KeyDown(k);
 		Host.Step(Math.Max(frames, 1));

@@ -133,8 +133,9 @@ public class LevelTests
 		Color colour = level.color;
 		GameObject red = Scenes.Root("Red Heat", new Vector3(4, 1, 16));
 		red.AddComponent<AudioSource>();
-		Scenes.Renderable(Scenes.Child(red, "RedPlate", Vector3.zero)).sharedMaterial.color = Color.red;
-		red.transform.FindChild("RedPlate").gameObject.AddComponent<HeatPlate>();
+		Renderer plate = Scenes.Renderable(Scenes.Child(red, "RedPlate", Vector3.zero));
+		plate.sharedMaterial.color = Color.red;
+		plate.gameObject.AddComponent<HeatPlate>();
 		red.AddComponent<HeatPlateParent>();
 		Scenes.Root("Empty Heat", new Vector3(6, 1, 16)).AddComponent<AudioSource>().gameObject.AddComponent<HeatPlateParent>();
 		int logged = Host.Log.Count;
@@ -142,7 +143,7 @@ public class LevelTests
 		Host.Step(360);
 		Assert.DoesNotContain(Host.Log.Skip(logged), l => l.StartsWith("exception"));
 		Assert.Equal(new Vector3(colour.r, colour.g, colour.b), new Vector3(level.color.r, level.color.g, level.color.b));
-		Assert.Equal(Color.red.g, red.transform.FindChild("RedPlate").renderer.sharedMaterial.color.g);
+		Assert.Equal(Color.red.g, plate.sharedMaterial.color.g);
 	}
 
 	[Fact]
