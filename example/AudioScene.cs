@@ -1,4 +1,4 @@
-// Music and picture effects (jobs A1-A4) added to the start program's scenes; clips are tones (UnityHost.Assets), art is blank.
+// Music and picture effects added to the start program's scenes; clips are tones (UnityHost.Assets), art is blank.
 // Each music script sits in the one scene whose music it runs (on the object tagged BGM that the scripts look up):
 //   Menu       BGMScheduler: a 3 s intro, then a 4 s loop; the Music setting mutes both (SetMute).
 //   Level_1_1  BGMFader + BGMRepeater: started by the repeater if Music is on, fades in, loops 2..6 s of an 8 s clip; when

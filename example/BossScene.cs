@@ -1,4 +1,4 @@
-// The boss level "Level_1_2" (its Unity scene file is missing), built in code with what job B1 uses; art is blank.
+// The boss level "Level_1_2" (its Unity scene file is missing), built in code with what the boss fight uses; art is blank.
 // A walled arena (floor y 0, cells x 1..16, z 1..16); the cube starts, and comes back, on a pedestal in its middle
 // (8, 2, 8), out of the boss's sight and reach, and rolls off it into the arena. The snake boss lies asleep along
 // z 4, head (8, 1, 4) looking +x, three body segments, tail (4, 1, 4). Its path is a loop of move-direction triggers

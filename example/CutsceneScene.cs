@@ -1,4 +1,4 @@
-// The level's cutscene (job L9), built in code into "Level_1_1": a Cutscene trigger on the start deck's right end, cell
+// The level's cutscene, built in code into "Level_1_1": a Cutscene trigger on the start deck's right end, cell
 // (2, 4, 0) (from the start: Right arrow twice), and what its events act on, on a small stage outside the right wall
 // (x 5..7, z -1..1): a crate, a hook above it, a pulsing lamp and a two-block bridge (x 3..4, z 0) that a construction
 // trigger builds. The events, each waiting for the one before: the music changes (clip and loop points on the BGM

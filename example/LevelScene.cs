@@ -1,4 +1,4 @@
-// The level "Level_1_1" (its Unity scene file is missing), built in code with only what the level jobs use; art is blank.
+// The level "Level_1_1" (its Unity scene file is missing), built in code with only what the level's mechanics use; art is blank.
 // Blocks fill whole cells, the cube stands on a cell's top at the cell's centre. The start deck (cube at y 4, a step
 // across it) ends in a drop onto the main floor (cube at y 1) that runs along +z, the Up arrow, to the goal at z 62.
 // The middle lane x 0 is safe; the traps and mechanisms sit in the side lanes x -2 and x 2, a roll or two aside:

@@ -1,5 +1,5 @@
-// The "Menu" scene (where the game starts; its Unity scene file is missing), built in code with only what the menu jobs
-// use; art is blank. MenuManager moves Camera.main between the screens under "Screens" (each a MenuScreen with its "Camera"
+// The "Menu" scene (where the game starts; its Unity scene file is missing), built in code with only what the menu
+// uses; art is blank. MenuManager moves Camera.main between the screens under "Screens" (each a MenuScreen with its "Camera"
 // anchor and its clickable "Buttons" on the MenuItems layer) and keeps their visible parts under "ScreensVisible" (same
 // names; a button's "Voxel" chunk, the world screen's "Player" cube on its ground). Screens lie side by side along +x:
 //   MainScreen (x 0): Continue (top), World 1, World 2, Settings, Quit (bottom row), Link (top right); the centre is free for drags

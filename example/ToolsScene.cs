@@ -1,4 +1,4 @@
-// The tools every scene holds (job D1): the PropertyServer (src/Assets/Scripts/Utility/PropertyServer.cs), which serves
+// The tools every scene holds: the PropertyServer (src/Assets/Scripts/Utility/PropertyServer.cs), which serves
 // the running scene over HTTP, with its view, the template page shipped with the game's code
 // (src/Assets/Resources/PropertyServerTemplate.html, embedded in this program). It is not kept across scene loads
 // (no DontDestroyOnLoad), so each scene's build calls Tools() before Done().

@@ -1,4 +1,4 @@
-// The music and picture effect jobs (A1-A4) on the scenes the start program builds: the level's fading and looping
+// The music and picture effects on the scenes the start program builds: the level's fading and looping
 // music, the menu's intro then loop, the Music setting, the boss level's music box (spectrum, movie), a one-shot effect.
 using System.Linq;
 using UnityEngine;
@@ -14,7 +14,7 @@ public class AudioTests
 	}
 
 	[Fact]
-	public void A1_FaderFadesInToItsTargetThenOutAndGoesWhenAnotherSceneLoads()
+	public void FaderFadesInToItsTargetThenOutAndGoesWhenAnotherSceneLoads()
 	{
 		Engine.Load("Level_1_1", 1);
 		AudioSource music = Bgm().audio;
@@ -44,7 +44,7 @@ public class AudioTests
 	}
 
 	[Fact]
-	public void A1_RepeaterJumpsBackToTheLoopStartAtTheLoopEnd()
+	public void RepeaterJumpsBackToTheLoopStartAtTheLoopEnd()
 	{
 		Engine.Load("Level_1_1", 1);
 		Settings.Init();
@@ -66,7 +66,7 @@ public class AudioTests
 	}
 
 	[Fact]
-	public void A1_SchedulerPlaysTheIntroThenTheLoop()
+	public void SchedulerPlaysTheIntroThenTheLoop()
 	{
 		Engine.Load("Menu", 30);
 		AudioSource loop = Bgm().audio;
@@ -83,7 +83,7 @@ public class AudioTests
 	}
 
 	[Fact]
-	public void A1_MusicSettingMutesTheMusic()
+	public void MusicSettingMutesTheMusic()
 	{
 		Engine.Load("Menu", 30);
 		GameObject bgm = Bgm();
@@ -108,7 +108,7 @@ public class AudioTests
 	}
 
 	[Fact]
-	public void A2_SpectrumReachesTheShaderGlobalAndTheCamera()
+	public void SpectrumReachesTheShaderGlobalAndTheCamera()
 	{
 		Engine.Load("Level_1_2", 60);
 		CameraController cam = Camera.main.GetComponent<CameraController>();
@@ -128,7 +128,7 @@ public class AudioTests
 	}
 
 	[Fact]
-	public void A3_PPlaysTheMovieInsteadOfTheMusicAndBack()
+	public void PPlaysTheMovieInsteadOfTheMusicAndBack()
 	{
 		Engine.Load("Level_1_2", 30);
 		AudioSource music = Bgm().audio;
@@ -162,7 +162,7 @@ public class AudioTests
 	}
 
 	[Fact]
-	public void A4_LandingEffectDestroysItselfWhenDone()
+	public void LandingEffectDestroysItselfWhenDone()
 	{
 		Engine.Load("Level_1_1", 60);
 		PlayerController player = GameObject.FindWithTag("Player").GetComponent<PlayerController>();

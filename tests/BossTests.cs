@@ -1,4 +1,4 @@
-// The snake boss (B1) in the boss level the start program builds ("Level_1_2"), driven by the arrow keys.
+// The snake boss in the boss level the start program builds ("Level_1_2"), driven by the arrow keys.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityHost;
@@ -30,7 +30,7 @@ public class BossTests
 	}
 
 	[Fact]
-	public void B1_WokenTheBossWalksItsLoopOfMoveDirectionTriggersFasterInTheFarZone()
+	public void WokenTheBossWalksItsLoopOfMoveDirectionTriggersFasterInTheFarZone()
 	{
 		Load();
 		Host.Step(60);
@@ -61,7 +61,7 @@ public class BossTests
 	}
 
 	[Fact]
-	public void B1_TheBossSpotsTheCubeAheadDashesAndHurtsIt()
+	public void TheBossSpotsTheCubeAheadDashesAndHurtsIt()
 	{
 		Load();
 		Roll(KeyCode.UpArrow, 9);
@@ -81,7 +81,7 @@ public class BossTests
 	}
 
 	[Fact]
-	public void B1_TouchingTheTailCostsASegmentAndPlaysTheSegmentCutscene()
+	public void TouchingTheTailCostsASegmentAndPlaysTheSegmentCutscene()
 	{
 		Load();
 		Roll(KeyCode.LeftArrow, 4);
@@ -96,7 +96,7 @@ public class BossTests
 	}
 
 	[Fact]
-	public void B1_TouchingTheTailAtOneSegmentKillsTheBoss()
+	public void TouchingTheTailAtOneSegmentKillsTheBoss()
 	{
 		Load();
 		boss.RemoveBodyPart();

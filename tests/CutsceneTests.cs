@@ -1,4 +1,4 @@
-// Job L9: the level's cutscene (example/CutsceneScene.cs, on the start deck's cell (2, 4, 0)) and its events' chaining.
+// The level's cutscene (example/CutsceneScene.cs, on the start deck's cell (2, 4, 0)) and its events' chaining.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,7 +52,7 @@ public class CutsceneTests
 	}
 
 	[Fact]
-	public void L9_EnteringTheCutsceneRunsItsEventsInOrderWithBarsAndInputOffThenGivesControlBack()
+	public void EnteringTheCutsceneRunsItsEventsInOrderWithBarsAndInputOffThenGivesControlBack()
 	{
 		Load();
 		PlayerMotor motor = player.Motor;
@@ -118,7 +118,7 @@ public class CutsceneTests
 	}
 
 	[Fact]
-	public void L9_AnEventWaitingForAnInstantOneRunsAfterItAlsoInANestedList()
+	public void AnEventWaitingForAnInstantOneRunsAfterItAlsoInANestedList()
 	{
 		Load();
 		GameObject a = new GameObject("A"), b = new GameObject("B"), c = new GameObject("C"), d = new GameObject("D");
@@ -138,7 +138,7 @@ public class CutsceneTests
 	}
 
 	[Fact]
-	public void L9_ATriggerEventFiresItsTrigger()
+	public void ATriggerEventFiresItsTrigger()
 	{
 		Load();
 		VoxelChunk bridge = Find<VoxelChunk>("Cutscene Bridge");

@@ -1,4 +1,4 @@
-// The level jobs (L1-L8, L10, L12) run on the scene the start program builds ("Level_1_1"), driven by the arrow keys.
+// The level's mechanics run on the scene the start program builds ("Level_1_1"), driven by the arrow keys.
 using System.Linq;
 using UnityEngine;
 using UnityHost;
@@ -48,7 +48,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L1_ArrowsRollTheCubeAWallBlocksItAndOffTheEdgeItFallsAndLands()
+	public void ArrowsRollTheCubeAWallBlocksItAndOffTheEdgeItFallsAndLands()
 	{
 		Load();
 		Roll(KeyCode.LeftArrow, -2);
@@ -70,7 +70,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L2_RollingIntoCoinsCountsThemAndTheyAreGone()
+	public void RollingIntoCoinsCountsThemAndTheyAreGone()
 	{
 		Load();
 		Roll(KeyCode.UpArrow, 2);
@@ -84,7 +84,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L2_ACoinWithoutAShadowIsCountedAndGone()
+	public void ACoinWithoutAShadowIsCountedAndGone()
 	{
 		Load();
 		Transform coin = Object.FindObjectsOfType(typeof(Collectable)).Cast<Collectable>().First(c => c.transform.position == new Vector3(0, 4, 2)).transform;
@@ -97,7 +97,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L3_L4_ASpikeKillsTheCubeWhichComesBackAtTheCheckpointWithThePlatformReset()
+	public void ASpikeKillsTheCubeWhichComesBackAtTheCheckpointWithThePlatformReset()
 	{
 		Load();
 		Transform platform = Find("Platform");
@@ -126,7 +126,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L3_HeatPlateGroupsKeepTheirOwnColourAndAGroupWithoutPlatesRuns()
+	public void HeatPlateGroupsKeepTheirOwnColourAndAGroupWithoutPlatesRuns()
 	{
 		Load();
 		Material level = GameObject.Find("HeatPlate").renderer.sharedMaterial;
@@ -147,7 +147,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L3_ATentacleGoesThroughEverySegmentOfASplineState()
+	public void ATentacleGoesThroughEverySegmentOfASplineState()
 	{
 		Load();
 		GameObject head = Scenes.Root("Spline Tentacle", Vector3.zero);
@@ -168,7 +168,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L5_ThePlatformCarriesTheCubeOverTheGap()
+	public void ThePlatformCarriesTheCubeOverTheGap()
 	{
 		Load();
 		CrossGap();
@@ -177,7 +177,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L6_TheBouncerLandsTheCubeFourCellsOnAndThePushFieldSlidesItToTheWall()
+	public void TheBouncerLandsTheCubeFourCellsOnAndThePushFieldSlidesItToTheWall()
 	{
 		Load();
 		Roll(KeyCode.UpArrow, 29);
@@ -187,7 +187,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L7_TheDissolvingBlockVanishesUnderTheCubeAndReturnsOnReset()
+	public void TheDissolvingBlockVanishesUnderTheCubeAndReturnsOnReset()
 	{
 		Load();
 		GameObject block = GameObject.Find("DissolvingBlock");
@@ -206,7 +206,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L7_ButtonActivateLowersTheButtonAndFadesItsGlow()
+	public void ButtonActivateLowersTheButtonAndFadesItsGlow()
 	{
 		Load();
 		Button button = Object.FindObjectsOfType(typeof(Button)).Cast<Button>().Single();
@@ -222,7 +222,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L7_ChunksOfEachThemeBuildWithThatThemesMaterial()
+	public void ChunksOfEachThemeBuildWithThatThemesMaterial()
 	{
 		Load();
 		VoxelChunk ice = Scenes.Chunk("Ice", new Vector3(9, 0, 0), 1, 1, 1, null, null, c => c.voxelTheme = VoxelChunk.VoxelTheme.ICE);
@@ -234,7 +234,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L8_TheCameraFollowsAndACameraZoneTurnsTheViewWhileInside()
+	public void TheCameraFollowsAndACameraZoneTurnsTheViewWhileInside()
 	{
 		Load();
 		Transform cam = Camera.main.transform;
@@ -251,7 +251,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L10_TheGoalLiftsTheCubeSavesScoreCoinsAndContinueAndAsksForTheMenu()
+	public void TheGoalLiftsTheCubeSavesScoreCoinsAndContinueAndAsksForTheMenu()
 	{
 		Load();
 		CrossGap();
@@ -269,7 +269,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void L12_TheHudShowsTheCoinsOfTheLevelsTotalAndTheTime()
+	public void TheHudShowsTheCoinsOfTheLevelsTotalAndTheTime()
 	{
 		Load();
 		Assert.Contains("0 / 9", Host.GuiTexts);

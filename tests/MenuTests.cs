@@ -1,4 +1,4 @@
-// The menu jobs (M1-M8) and the pause menu (L11), run through the scenes the start program builds.
+// The menu and the pause menu, run through the scenes the start program builds.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -42,7 +42,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void M1_StartPlaysIntroThenMainScreenWithSoundOn()
+	public void StartPlaysIntroThenMainScreenWithSoundOn()
 	{
 		Start(intro: true);
 		Assert.True(MenuManager.playIntro);
@@ -53,7 +53,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void M2_ScreenButtonEscapeAndDragMoveBetweenScreens()
+	public void ScreenButtonEscapeAndDragMoveBetweenScreens()
 	{
 		Start();
 		Click("MainScreen", "World 1");
@@ -70,7 +70,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void M3_LockedWorldReturnsToMainUntilItsThresholdIsMet()
+	public void LockedWorldReturnsToMainUntilItsThresholdIsMet()
 	{
 		Start();
 		Click("MainScreen", "World 2");
@@ -91,7 +91,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void M4_UnlockedLevelLoadsLockedDoesNothing()
+	public void UnlockedLevelLoadsLockedDoesNothing()
 	{
 		Start();
 		Click("MainScreen", "World 1");
@@ -105,7 +105,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void M5_ContinueShowsAndLoadsTheSavedLevel()
+	public void ContinueShowsAndLoadsTheSavedLevel()
 	{
 		Start(before: () => SaveGame.ContinueLevel = "Level_1_2");
 		Assert.Equal("World 1", GameObject.Find("Screens/MainScreen/Buttons/Continue/WorldText").GetComponent<TextMesh>().text);
@@ -115,7 +115,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void M6_SettingsPersistAndResetProgressClearsTheSave()
+	public void SettingsPersistAndResetProgressClearsTheSave()
 	{
 		Start();
 		Click("MainScreen", "Settings", 2);
@@ -144,7 +144,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void M7_QuitEndsTheProgramAndTheLinkOpensItsUrl()
+	public void QuitEndsTheProgramAndTheLinkOpensItsUrl()
 	{
 		Start();
 		Click("MainScreen", "Link", 2);
@@ -156,7 +156,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void M8_AfterALevelTheCoinsFlyToItsButtonAndTheScoresRise()
+	public void AfterALevelTheCoinsFlyToItsButtonAndTheScoresRise()
 	{
 		// What LevelEnd leaves on the way back: Level_1_1 finished for the first time with all of its 4 coins.
 		Start(before: () =>
@@ -185,7 +185,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void L11_PauseStopsTimeAndMainMenuLoadsTheMenu()
+	public void PauseStopsTimeAndMainMenuLoadsTheMenu()
 	{
 		Start("Level_1_1");
 		Host.Step(120);

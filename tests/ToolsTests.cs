@@ -1,5 +1,5 @@
-// The tools: D1 the property server of the start program's scenes, answering over HTTP on a port given to the test
-// (frames run while a request waits, as the server answers in Update), and U1 the prefab pool (no caller in the game).
+// The tools: the property server of the start program's scenes, answering over HTTP on a port given to the test
+// (frames run while a request waits, as the server answers in Update), and the prefab pool (no caller in the game).
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -36,7 +36,7 @@ public class ToolsTests
 	}
 
 	[Fact]
-	public void D1_PropertyServerListsInspectsAndChangesFields()
+	public void PropertyServerListsInspectsAndChangesFields()
 	{
 		int saved = Scenes.ToolsPort;
 		Scenes.ToolsPort = FreePort();
@@ -77,7 +77,7 @@ public class ToolsTests
 	}
 
 	[Fact]
-	public void U1_PrefabPoolHandsOutAndTakesBack()
+	public void PrefabPoolHandsOutAndTakesBack()
 	{
 		Engine.Load(null, 0);
 		GameObject prefab = (GameObject)Resources.Load("Prefabs/Traps/Bullet");
