@@ -322,18 +322,18 @@ public class SnakeBoss : MonoBehaviour
 		if (Body.Length > 0 && EnemySanState != State.Death)
 		{
 			GameObject Bone = Body[Body.Length - 1];
-			GameObject DeQueeue = Body.Length > 1 ? Body[Body.Length - 2] : Head;
+			GameObject NewLastBone = Body.Length > 1 ? Body[Body.Length - 2] : Head;
 			
 			SnakeBossPart BoneComponent = Bone.GetComponent<SnakeBossPart>();
 			SnakeBossPart TailComponent = Tail.GetComponent<SnakeBossPart>();
-			SnakeBossPart DeQueeueComponent = DeQueeue.GetComponent<SnakeBossPart>();
+			SnakeBossPart NewLastBoneComponent = NewLastBone.GetComponent<SnakeBossPart>();
 			
 			if (Body.Length > 1 || !Application.isPlaying)
 			{
 				Tail.transform.position = Bone.transform.position;
 				
-				DeQueeueComponent.PreviousBodyPart = TailComponent;
-				TailComponent.NextBodyPart = DeQueeueComponent;
+				NewLastBoneComponent.PreviousBodyPart = TailComponent;
+				TailComponent.NextBodyPart = NewLastBoneComponent;
 			}
 			
 			if (Application.isPlaying)
@@ -551,8 +551,8 @@ public class SnakeBoss : MonoBehaviour
 			}
 		}
 		
-		CombinedRaycastHit SomethingRaycastHit;
-		if (EnableAI && EnemyState != State.Fall && !VoxelManager.CombinedRaycast(new Ray(Head.transform.position, Vector3.down), out SomethingRaycastHit, 2, LayerMask))
+		CombinedRaycastHit GroundHit;
+		if (EnableAI && EnemyState != State.Fall && !VoxelManager.CombinedRaycast(new Ray(Head.transform.position, Vector3.down), out GroundHit, 2, LayerMask))
 		{		
 			SetState(State.Fall);
 			return;
@@ -800,7 +800,7 @@ public class SnakeBoss : MonoBehaviour
 		
 		Direction CurrentDirection = HeadComponent.CurrentDirection;
 		bool Vertical = CurrentDirection == Direction.Up || CurrentDirection == Direction.Down;
-		bool fakevertical = !Vertical;
+		bool RelativeToCurrentDirection = !Vertical;
 		
 		Direction[] Dirs;
 		int[] NextI;
@@ -821,7 +821,7 @@ public class SnakeBoss : MonoBehaviour
 		
 		for (int i = 0; i < Dirs.Length; ++i)
 		{
-			if ((Moves[i] = CanMove(true, Dirs[i], fakevertical)))
+			if ((Moves[i] = CanMove(true, Dirs[i], RelativeToCurrentDirection)))
 			{
 				CurrentDirections ++;
 			}
@@ -839,7 +839,7 @@ public class SnakeBoss : MonoBehaviour
 		{
 			if (Moves[curr])
 			{
-				Move(true, Dirs[curr], fakevertical);
+				Move(true, Dirs[curr], RelativeToCurrentDirection);
 				return;
 			}
 			
@@ -848,9 +848,9 @@ public class SnakeBoss : MonoBehaviour
 		
 		for (int i = 0; i < Dirs.Length; ++i)
 		{
-			if (CanMove (false, Dirs[curr], fakevertical))
+			if (CanMove (false, Dirs[curr], RelativeToCurrentDirection))
 			{
-				Move(false, Dirs[curr], fakevertical);
+				Move(false, Dirs[curr], RelativeToCurrentDirection);
 				return;
 			}
 			
@@ -976,8 +976,8 @@ public class SnakeBoss : MonoBehaviour
 				{
 					MoveTime -= 1;
 				
-					CombinedRaycastHit SomethingRaycastHit;
-					if (!VoxelManager.CombinedRaycast(new Ray(Head.transform.position, Vector3.down), out SomethingRaycastHit, 1, LayerMask))
+					CombinedRaycastHit GroundHit;
+					if (!VoxelManager.CombinedRaycast(new Ray(Head.transform.position, Vector3.down), out GroundHit, 1, LayerMask))
 					{
 						Move(true, Direction.Down, false);
 					}

@@ -90,19 +90,19 @@ public class Platform : MonoBehaviour, IResetable
 	
 		for (int i = 0; i <= WayPoints.Length; i++) {
 			Vector3 Before;	
-			Vector3 curr;	
-			Vector3 start;	
+			Vector3 segmentStart;	
+			Vector3 segmentEnd;	
 			Vector3 next;
 
 			if (Application.isPlaying) {
 				Before = GetWaypointPos(i - 2);
-				curr = GetWaypointPos(i - 1);
-				start = GetWaypointPos(i);
+				segmentStart = GetWaypointPos(i - 1);
+				segmentEnd = GetWaypointPos(i);
 				next = GetWaypointPos(i + 1);
 			} else {
 				Before = GetEditorWaypointPos(i - 2);
-				curr = GetEditorWaypointPos(i - 1);
-				start = GetEditorWaypointPos(i);
+				segmentStart = GetEditorWaypointPos(i - 1);
+				segmentEnd = GetEditorWaypointPos(i);
 				next = GetEditorWaypointPos(i + 1);
 			}
 		
@@ -112,16 +112,16 @@ public class Platform : MonoBehaviour, IResetable
 
 				int precision = 50;
 
-				Vector3 last = curr;
+				Vector3 last = segmentStart;
 				for (int m = 0; m <= precision; m++) {
-					Vector3 pos = Spline.SampleCatmullRom(curr, start, Before, next, m/(float)precision);
+					Vector3 pos = Spline.SampleCatmullRom(segmentStart, segmentEnd, Before, next, m/(float)precision);
 					if (m != 0) 
 						distance += Vector3.Distance(last, pos);
 					last = pos;
 				}
 
 			} else
-				distance = Vector3.Distance(curr, start);
+				distance = Vector3.Distance(segmentStart, segmentEnd);
 
 			Distances[i] = distance;
 			Total += distance;

@@ -202,8 +202,8 @@ public class LazerSocket : MonoBehaviour
             float colRadius = Collider.radius;
             
             float   projLength = Vector3.Dot(ray.direction, Player.position - ray.origin);
-            Vector3 xyz        = ray.GetPoint(projLength);
-            float   distancePP = (Player.position - xyz).magnitude;
+            Vector3 projection = ray.GetPoint(projLength);
+            float   distancePP = (Player.position - projection).magnitude;
             float distanceTargetProj;
 
             if(projLength <= 0 || projLength >= range)
@@ -226,7 +226,7 @@ public class LazerSocket : MonoBehaviour
             }
             else
             {
-                AudioChild.position = xyz;
+                AudioChild.position = projection;
                 distanceTargetProj = distancePP;
             }
 

@@ -7,7 +7,7 @@ public class CircleFX : MonoBehaviour
 
   private void Start()
   {
-    this.renderer.material.SetVector("_Size", (Vector4) this.Size);
-    this.renderer.material.SetVector("_Radius", (Vector4) this.Radius);
+    this.renderer.material.SetVector("_Size", this.Size);
+    this.renderer.material.SetVector("_Radius", this.Radius);
   }
 }

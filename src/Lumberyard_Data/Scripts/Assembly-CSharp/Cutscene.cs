@@ -22,33 +22,33 @@ public class CutsceneEvent
 
   public void NullEvents()
   {
-    this.TransformEvent = (CutsceneTransformEvent) null;
-    this.FunctionCallEvent = (CutsceneFunctionCallEvent) null;
-    this.ShakeEvent = (CutsceneShakeEvent) null;
-    this.BGMEvent = (CutsceneBGMEvent) null;
-    this.ParentEvent = (CutsceneParentEvent) null;
-    this.ToggleComponentEvent = (CutsceneToggleComponentEvent) null;
-    this.MultiEvent = (CutsceneMultiEvent) null;
-    this.TriggerEvent = (CutsceneTriggerEvent) null;
+    this.TransformEvent = null;
+    this.FunctionCallEvent = null;
+    this.ShakeEvent = null;
+    this.BGMEvent = null;
+    this.ParentEvent = null;
+    this.ToggleComponentEvent = null;
+    this.MultiEvent = null;
+    this.TriggerEvent = null;
   }
 
   public IEnumerator SetActive(Cutscene sender)
   {
     sender.BeginEvent();
-    yield return (object) new WaitForSeconds(this.Delay);
+    yield return new WaitForSeconds(this.Delay);
     switch (this.Type)
     {
       case CutsceneEvent.EventType.Transform:
-        yield return (object) sender.StartCoroutine(this.TransformEvent.SetActive());
+        yield return sender.StartCoroutine(this.TransformEvent.SetActive());
         break;
       case CutsceneEvent.EventType.FunctionCall:
-        yield return (object) sender.StartCoroutine(this.FunctionCallEvent.SetActive());
+        yield return sender.StartCoroutine(this.FunctionCallEvent.SetActive());
         break;
       case CutsceneEvent.EventType.ParentEvent:
         this.ParentEvent.SetActive();
         break;
       case CutsceneEvent.EventType.ShakeEvent:
-        yield return (object) sender.StartCoroutine(this.ShakeEvent.SetActive());
+        yield return sender.StartCoroutine(this.ShakeEvent.SetActive());
         break;
       case CutsceneEvent.EventType.BGMEvent:
         this.BGMEvent.SetActive();
@@ -64,7 +64,7 @@ public class CutsceneEvent
         break;
     }
     if (this.NextEvent != null)
-      yield return (object) sender.StartCoroutine(this.NextEvent.SetActive(sender));
+      yield return sender.StartCoroutine(this.NextEvent.SetActive(sender));
     sender.EndEvent();
   }
 

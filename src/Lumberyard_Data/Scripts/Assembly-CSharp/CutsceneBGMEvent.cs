@@ -11,15 +11,15 @@ public class CutsceneBGMEvent
   public void SetActive()
   {
     GameObject objectWithTag = GameObject.FindWithTag("BGM");
-    if (!((UnityEngine.Object) objectWithTag != (UnityEngine.Object) null))
+    if (objectWithTag == null)
       return;
     BGMRepeater component = objectWithTag.GetComponent<BGMRepeater>();
-    if ((UnityEngine.Object) component != (UnityEngine.Object) null)
+    if (component != null)
     {
       component.LoopBegin = this.LoopBegin;
       component.LoopEnd = this.LoopEnd;
     }
-    if (!((UnityEngine.Object) objectWithTag.audio != (UnityEngine.Object) null))
+    if (objectWithTag.audio == null)
       return;
     objectWithTag.audio.clip = this.BGM;
     objectWithTag.audio.Play();

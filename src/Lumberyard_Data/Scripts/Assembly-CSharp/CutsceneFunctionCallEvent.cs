@@ -6,6 +6,6 @@ public class CutsceneFunctionCallEvent
 {
   public IEnumerator SetActive()
   {
-    yield return (object) 0;
+    yield return 0;
   }
 }

@@ -14,8 +14,8 @@ public class CutsceneMultiEvent
       CutsceneEvent cutsceneEvent = this.Events[index];
       if (index != 0 && cutsceneEvent.WaitForPreviousEvent)
       {
-        CutsceneEvent events = this.Events[index - 1];
-        events.NextEvent = cutsceneEvent;
+        CutsceneEvent previousEvent = this.Events[index - 1];
+        previousEvent.NextEvent = cutsceneEvent;
       }
       else
         sender.StartCoroutine(cutsceneEvent.SetActive(sender));

@@ -17,13 +17,13 @@ public class CutsceneShakeEvent
     while (true)
     {
       Counter = Mathf.Min(Counter + Time.deltaTime, this.Duration);
-      float num = this.Curve.Evaluate(Counter / this.Duration);
+      float curveFactor = this.Curve.Evaluate(Counter / this.Duration);
       this.Object.position -= Translation;
-      Translation = new Vector3(UnityEngine.Random.Range(-this.Strength.x, this.Strength.x), UnityEngine.Random.Range(-this.Strength.y, this.Strength.y), UnityEngine.Random.Range(-this.Strength.z, this.Strength.z)) * num;
-      if ((double) Counter != (double) this.Duration)
+      Translation = new Vector3(UnityEngine.Random.Range(-this.Strength.x, this.Strength.x), UnityEngine.Random.Range(-this.Strength.y, this.Strength.y), UnityEngine.Random.Range(-this.Strength.z, this.Strength.z)) * curveFactor;
+      if (Counter != this.Duration)
       {
         this.Object.position += Translation;
-        yield return (object) null;
+        yield return null;
       }
       else
         break;

@@ -11,7 +11,7 @@ public class CutsceneToggleComponentEvent
   public void SetActive()
   {
     MonoBehaviour component = this.Object.GetComponent(this.ComponentName) as MonoBehaviour;
-    if (!((UnityEngine.Object) component != (UnityEngine.Object) null))
+    if (component == null)
       return;
     component.enabled = this.State;
   }

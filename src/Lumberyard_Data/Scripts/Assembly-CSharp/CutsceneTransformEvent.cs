@@ -16,37 +16,37 @@ public class CutsceneTransformEvent
 
   private void CalcWayPointDurations()
   {
-    float num1 = 0.0f;
-    Vector3 vector3_1 = this.Object.transform.position;
-    Vector3 vector3_2 = this.TangentFront;
-    float[] numArray = new float[this.WayPoints.Length];
-    for (int index1 = 0; index1 < this.WayPoints.Length; ++index1)
+    float totalLength = 0.0f;
+    Vector3 start = this.Object.transform.position;
+    Vector3 tangent = this.TangentFront;
+    float[] lengths = new float[this.WayPoints.Length];
+    for (int wayPointIndex = 0; wayPointIndex < this.WayPoints.Length; ++wayPointIndex)
     {
-      Vector3 position = this.WayPoints[index1].Position;
-      float num2 = 0.0f;
+      Vector3 position = this.WayPoints[wayPointIndex].Position;
+      float length = 0.0f;
       if (this.Type == CutsceneTransformEvent.WayPointType.Spline)
       {
-        Vector3 vector3_3 = vector3_1;
-        Vector3 tangentBack = this.WayPoints[index1].TangentBack;
-        for (int index2 = 0; index2 <= 50; ++index2)
+        Vector3 lastPoint = start;
+        Vector3 tangentBack = this.WayPoints[wayPointIndex].TangentBack;
+        for (int step = 0; step <= 50; ++step)
         {
-          Vector3 vector3_4 = Spline.SampleCubicBezier(vector3_1, vector3_1 + vector3_2, position + tangentBack, position, (float) index2 / 50f);
-          if (index2 != 0)
-            num2 += Vector3.Distance(vector3_3, vector3_4);
-          vector3_3 = vector3_4;
+          Vector3 point = Spline.SampleCubicBezier(start, start + tangent, position + tangentBack, position, step / 50f);
+          if (step != 0)
+            length += Vector3.Distance(lastPoint, point);
+          lastPoint = point;
         }
-        vector3_2 = this.WayPoints[index1].TangentFront;
+        tangent = this.WayPoints[wayPointIndex].TangentFront;
       }
       else
-        num2 = Vector3.Distance(vector3_1, position);
-      numArray[index1] = num2;
-      num1 += num2;
-      vector3_1 = position;
+        length = Vector3.Distance(start, position);
+      lengths[wayPointIndex] = length;
+      totalLength += length;
+      start = position;
     }
-    if ((double) num1 == 0.0)
+    if (totalLength == 0f)
       return;
     for (int index = 0; index < this.WayPoints.Length; ++index)
-      this.WayPoints[index].Duration = this.Duration * numArray[index] / num1;
+      this.WayPoints[index].Duration = this.Duration * lengths[index] / totalLength;
   }
 
   public IEnumerator SetActive()
@@ -61,7 +61,7 @@ public class CutsceneTransformEvent
     {
       Counter = 0.0f;
       CurrentWayPoint = this.WayPoints[WayPointIndex];
-      if ((double) CurrentWayPoint.Duration > 0.0)
+      if (CurrentWayPoint.Duration > 0f)
       {
         while (true)
         {
@@ -90,13 +90,13 @@ public class CutsceneTransformEvent
           }
           else if (CurrentWayPoint.FocusMode == CameraFocusType.Tag)
           {
-            if ((UnityEngine.Object) CurrentWayPoint.FocusObject == (UnityEngine.Object) null || !CurrentWayPoint.FocusObject.tag.Equals(CurrentWayPoint.FocusObjectTag))
+            if (CurrentWayPoint.FocusObject == null || !CurrentWayPoint.FocusObject.tag.Equals(CurrentWayPoint.FocusObjectTag))
               CurrentWayPoint.FocusObject = GameObject.FindGameObjectWithTag(CurrentWayPoint.FocusObjectTag);
-            if ((UnityEngine.Object) CurrentWayPoint.FocusObject != (UnityEngine.Object) null)
+            if (CurrentWayPoint.FocusObject != null)
               this.Object.transform.LookAt(CurrentWayPoint.FocusObject.transform.position);
           }
-          if ((double) Counter != (double) CurrentWayPoint.Duration)
-            yield return (object) null;
+          if (Counter != CurrentWayPoint.Duration)
+            yield return null;
           else
             break;
         }

@@ -45,29 +45,29 @@ public class Cutscene : Trigger
     if (this.DisablePlayerInput)
     {
       GameObject objectWithTag = GameObject.FindWithTag("Player");
-      if ((Object) objectWithTag != (Object) null)
+      if (objectWithTag != null)
       {
         PlayerMotor component = objectWithTag.GetComponent<PlayerMotor>();
-        if ((Object) component != (Object) null)
+        if (component != null)
           component.enabled = true;
       }
     }
-    if (!this.DisableCameraController || !((Object) Camera.main != (Object) null))
+    if (!this.DisableCameraController || Camera.main == null)
       return;
-    CameraController component1 = Camera.main.GetComponent<CameraController>();
-    if (!((Object) component1 != (Object) null))
+    CameraController cameraController = Camera.main.GetComponent<CameraController>();
+    if (cameraController == null)
       return;
-    component1.enabled = true;
-    component1.ChangeView();
+    cameraController.enabled = true;
+    cameraController.ChangeView();
   }
 
   private void OnGUI()
   {
     if (!this.DrawWidescreenBoxes)
       return;
-    float num = this.WidescreenProgress * ((float) Screen.height / 8f);
-    GUI.DrawTexture(new Rect(0.0f, (float) Screen.height - num, (float) Screen.width, num), (Texture) this.WidescreenTexture);
-    GUI.DrawTexture(new Rect(0.0f, 0.0f, (float) Screen.width, num), (Texture) this.WidescreenTexture);
+    float boxHeight = this.WidescreenProgress * (Screen.height / 8f);
+    GUI.DrawTexture(new Rect(0.0f, Screen.height - boxHeight, Screen.width, boxHeight), this.WidescreenTexture);
+    GUI.DrawTexture(new Rect(0.0f, 0.0f, Screen.width, boxHeight), this.WidescreenTexture);
   }
 
   public IEnumerator FadeWidescreen(bool On = true)
@@ -77,19 +77,19 @@ public class Cutscene : Trigger
       if (On)
       {
         this.WidescreenProgress = Mathf.Clamp01(this.WidescreenProgress + Time.deltaTime);
-        if ((double) this.WidescreenProgress == 1.0)
+        if (this.WidescreenProgress == 1f)
           break;
       }
       else
       {
         this.WidescreenProgress = Mathf.Clamp01(this.WidescreenProgress - Time.deltaTime);
-        if ((double) this.WidescreenProgress == 0.0)
+        if (this.WidescreenProgress == 0f)
         {
           this.DrawWidescreenBoxes = false;
           break;
         }
       }
-      yield return (object) 0;
+      yield return 0;
     }
   }
 
@@ -104,17 +104,17 @@ public class Cutscene : Trigger
     if (this.DisablePlayerInput)
     {
       GameObject objectWithTag = GameObject.FindWithTag("Player");
-      if ((Object) objectWithTag != (Object) null)
+      if (objectWithTag != null)
       {
         PlayerMotor component = objectWithTag.GetComponent<PlayerMotor>();
-        if ((Object) component != (Object) null)
+        if (component != null)
           component.enabled = false;
       }
     }
-    if (this.DisableCameraController && (Object) Camera.main != (Object) null)
+    if (this.DisableCameraController && Camera.main != null)
     {
       CameraController component = Camera.main.GetComponent<CameraController>();
-      if ((Object) component != (Object) null)
+      if (component != null)
         component.enabled = false;
     }
     for (int index = 0; index < this.Events.Length; ++index)
@@ -122,8 +122,8 @@ public class Cutscene : Trigger
       CutsceneEvent cutsceneEvent = this.Events[index];
       if (index != 0 && cutsceneEvent.WaitForPreviousEvent)
       {
-        CutsceneEvent events = this.Events[index - 1];
-        events.NextEvent = cutsceneEvent;
+        CutsceneEvent previousEvent = this.Events[index - 1];
+        previousEvent.NextEvent = cutsceneEvent;
       }
       else
         this.StartCoroutine(cutsceneEvent.SetActive(this));

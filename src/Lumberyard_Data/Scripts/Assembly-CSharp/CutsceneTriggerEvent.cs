@@ -11,9 +11,9 @@ public class CutsceneTriggerEvent
   public void SetActive()
   {
     if (this.OnEnter)
-      this.Object.onTriggerEnter((object) null);
+      this.Object.onTriggerEnter(null);
     if (!this.OnExit)
       return;
-    this.Object.onTriggerExit((object) null);
+    this.Object.onTriggerExit(null);
   }
 }

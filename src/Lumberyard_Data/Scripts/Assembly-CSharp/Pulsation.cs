@@ -15,7 +15,7 @@ public class Pulsation : MonoBehaviour
     {
       if (this.Colors.Length == 1)
         this.renderer.material.color = this.Colors[0];
-      Object.Destroy((Object) this);
+      Object.Destroy(this);
       return;
     }
     this.ColorCounter = 0.0f;
@@ -28,7 +28,7 @@ public class Pulsation : MonoBehaviour
   private void Update()
   {
     this.ColorCounter += Time.deltaTime;
-    if ((double) this.ColorCounter < (double) this.InterpolationDuration)
+    if (this.ColorCounter < this.InterpolationDuration)
     {
       this.renderer.material.color = Color.Lerp(this.LastColor, this.NextColor, this.ColorCounter / this.InterpolationDuration);
     }

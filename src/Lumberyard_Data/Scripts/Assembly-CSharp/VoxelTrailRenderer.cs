@@ -71,7 +71,7 @@ public class VoxelTrailRenderer : MonoBehaviour
 
   private void OnEnable()
   {
-    if (this.trailMesh == (Object) null)
+    if (this.trailMesh == null)
     {
       this.trailMesh = new Mesh();
       this.trailMesh.hideFlags = HideFlags.HideAndDontSave;
@@ -83,11 +83,11 @@ public class VoxelTrailRenderer : MonoBehaviour
 
   private void OnDisable()
   {
-    if (!(this.trailMesh != (Object) null))
+    if (this.trailMesh == null)
       return;
-    this.GetComponent<MeshFilter>().mesh = (Mesh) null;
-    Object.DestroyImmediate((Object) this.trailMesh);
-    this.trailMesh = (Mesh) null;
+    this.GetComponent<MeshFilter>().mesh = null;
+    Object.DestroyImmediate(this.trailMesh);
+    this.trailMesh = null;
   }
 
   public int GetNodeCount()
@@ -106,28 +106,27 @@ public class VoxelTrailRenderer : MonoBehaviour
     if (this.nodeList.Count == 0)
       return;
     int count = this.nodeList.Count;
-    int num1 = count;
-    Vector3 vector3_1 = this.transform.InverseTransformPoint(this.dragPos);
-    Vector3 normalized = this.transform.InverseTransformDirection(this.dragTangent).normalized;
-    Vector3 vector = this.transform.InverseTransformDirection(this.dragNormal);
-    int num2 = count * 2 + 2;
-    int num3 = count * 6;
+    int lastIndex = count;
+    Vector3 localDragPos = this.transform.InverseTransformPoint(this.dragPos);
+    Vector3 localDragTangent = this.transform.InverseTransformDirection(this.dragTangent).normalized;
+    Vector3 localDragNormal = this.transform.InverseTransformDirection(this.dragNormal);
+    int vertexCount = count * 2 + 2;
+    int triangleIndexCount = count * 6;
     if (this.dragging)
     {
-      ++num1;
-      num2 += 2;
-      num3 += 6;
+      ++lastIndex;
+      vertexCount += 2;
+      triangleIndexCount += 6;
     }
-    float num4 = (float) count;
-    float magnitude = (vector3_1 - (this.nodeList[count - 1].Position + this.nodeList[count - 1].Tangent)).magnitude;
-    float num5 = num4 + magnitude;
-    this.vertices = new Vector3[num2];
-    this.uv = new Vector2[num2];
-    this.normals = new Vector3[num2];
-    this.colors = new Color[num2];
-    this.triangles = new int[num3];
-    int num6 = 0;
-    for (int index = 0; index <= num1; ++index)
+    float dragDistance = (localDragPos - (this.nodeList[count - 1].Position + this.nodeList[count - 1].Tangent)).magnitude;
+    float trailLength = count + dragDistance;
+    this.vertices = new Vector3[vertexCount];
+    this.uv = new Vector2[vertexCount];
+    this.normals = new Vector3[vertexCount];
+    this.colors = new Color[vertexCount];
+    this.triangles = new int[triangleIndexCount];
+    int firstVertex = 0;
+    for (int index = 0; index <= lastIndex; ++index)
     {
       VoxelTrailRenderer.VoxelTrailNode voxelTrailNode;
       if (index < count)
@@ -147,9 +146,9 @@ public class VoxelTrailRenderer : MonoBehaviour
         }
         else
         {
-          position = vector3_1;
-          tangent = normalized;
-          normal = vector;
+          position = localDragPos;
+          tangent = localDragTangent;
+          normal = localDragNormal;
         }
         voxelTrailNode = new VoxelTrailRenderer.VoxelTrailNode()
         {
@@ -160,44 +159,44 @@ public class VoxelTrailRenderer : MonoBehaviour
         };
       }
       voxelTrailNode.Tangent = voxelTrailNode.Tangent.normalized * 0.5f;
-      Vector3 vector3_2 = Vector3.Cross(voxelTrailNode.Normal, voxelTrailNode.Tangent).normalized * 0.5f;
-      int index1 = index * 2;
+      Vector3 side = Vector3.Cross(voxelTrailNode.Normal, voxelTrailNode.Tangent).normalized * 0.5f;
+      int vertexIndex = index * 2;
       if (index < count)
       {
-        this.vertices[index1] = voxelTrailNode.Position - voxelTrailNode.Tangent + vector3_2;
-        this.vertices[index1 + 1] = voxelTrailNode.Position - voxelTrailNode.Tangent - vector3_2;
+        this.vertices[vertexIndex] = voxelTrailNode.Position - voxelTrailNode.Tangent + side;
+        this.vertices[vertexIndex + 1] = voxelTrailNode.Position - voxelTrailNode.Tangent - side;
       }
       else if (index == count)
       {
-        this.vertices[index1] = voxelTrailNode.Position + voxelTrailNode.Tangent + vector3_2;
-        this.vertices[index1 + 1] = voxelTrailNode.Position + voxelTrailNode.Tangent - vector3_2;
+        this.vertices[vertexIndex] = voxelTrailNode.Position + voxelTrailNode.Tangent + side;
+        this.vertices[vertexIndex + 1] = voxelTrailNode.Position + voxelTrailNode.Tangent - side;
       }
       else
       {
-        this.vertices[index1] = voxelTrailNode.Position + vector3_2;
-        this.vertices[index1 + 1] = voxelTrailNode.Position - vector3_2;
+        this.vertices[vertexIndex] = voxelTrailNode.Position + side;
+        this.vertices[vertexIndex + 1] = voxelTrailNode.Position - side;
       }
-      float num7 = Mathf.Clamp01(index >= num1 ? 1f : (float) index / num5 - (1f - voxelTrailNode.TimeToLive / this.NodeLifetime));
-      float time = this.curve.Evaluate(num7);
-      this.uv[index1] = new Vector2(time, 1f);
-      this.uv[index1 + 1] = new Vector2(time, 0.0f);
-      this.normals[index1] = voxelTrailNode.Normal;
-      this.normals[index1 + 1] = voxelTrailNode.Normal;
-      Color white = Color.white;
-      white.a = voxelTrailNode.TimeToLive / this.NodeLifetime;
-      this.colors[index1] = white;
-      this.colors[index1 + 1] = white;
+      float progress = Mathf.Clamp01(index >= lastIndex ? 1f : index / trailLength - (1f - voxelTrailNode.TimeToLive / this.NodeLifetime));
+      float u = this.curve.Evaluate(progress);
+      this.uv[vertexIndex] = new Vector2(u, 1f);
+      this.uv[vertexIndex + 1] = new Vector2(u, 0.0f);
+      this.normals[vertexIndex] = voxelTrailNode.Normal;
+      this.normals[vertexIndex + 1] = voxelTrailNode.Normal;
+      Color color = Color.white;
+      color.a = voxelTrailNode.TimeToLive / this.NodeLifetime;
+      this.colors[vertexIndex] = color;
+      this.colors[vertexIndex + 1] = color;
       if (index < count || index == count && this.dragging)
       {
-        int index2 = index * 6;
-        this.triangles[index2] = num6;
-        this.triangles[index2 + 1] = num6 + 1;
-        this.triangles[index2 + 2] = num6 + 2;
-        this.triangles[index2 + 3] = num6 + 2;
-        this.triangles[index2 + 4] = num6 + 1;
-        this.triangles[index2 + 5] = num6 + 3;
+        int triangleIndex = index * 6;
+        this.triangles[triangleIndex] = firstVertex;
+        this.triangles[triangleIndex + 1] = firstVertex + 1;
+        this.triangles[triangleIndex + 2] = firstVertex + 2;
+        this.triangles[triangleIndex + 3] = firstVertex + 2;
+        this.triangles[triangleIndex + 4] = firstVertex + 1;
+        this.triangles[triangleIndex + 5] = firstVertex + 3;
       }
-      num6 += 2;
+      firstVertex += 2;
     }
     this.trailMesh.vertices = this.vertices;
     this.trailMesh.uv = this.uv;
@@ -224,7 +223,7 @@ public class VoxelTrailRenderer : MonoBehaviour
     for (int index = 0; index < this.nodeList.Count; ++index)
     {
       this.nodeList[index].TimeToLive -= Time.deltaTime;
-      if ((double) this.nodeList[index].TimeToLive <= 0.0)
+      if (this.nodeList[index].TimeToLive <= 0f)
         ++this.removeCount;
     }
     if (this.removeCount > 0)
@@ -232,7 +231,7 @@ public class VoxelTrailRenderer : MonoBehaviour
     if (this.nodeList.Count > 0)
       this.UpdateMesh();
     else
-      Object.Destroy((Object) this.gameObject);
+      Object.Destroy(this.gameObject);
   }
 
   public class VoxelTrailNode

@@ -101,7 +101,7 @@ public class TentacleMovement : MonoBehaviour, IResetable
     }
     
     Vector3 SplineAtTime(float time) {
-        int index = (int)Mathf.FloorToInt(time);
+        int index = Mathf.FloorToInt(time);
         float s = time - index;
         index *= 4;
         return Spline.SampleCubicBezier(CurrentPosition[index], CurrentPosition[index + 1], CurrentPosition[index + 2], CurrentPosition[index + 3], s);

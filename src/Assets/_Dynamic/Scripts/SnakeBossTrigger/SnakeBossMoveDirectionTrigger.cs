@@ -21,8 +21,8 @@ public class SnakeBossMoveDirectionTrigger : SnakeBossTrigger
         Vector3 StartPosition = transform.position;
         foreach (SnakeBossWayPoint Point in Directions) {
             Vector3 EndPosition = StartPosition + Utilities.DirectionToVector3(Point.MoveDirection) * Point.Length;
-            Vector3 Color = EndPosition - StartPosition;
-            Gizmos.color = new UnityEngine.Color(Color.x, Color.y, Color.z);
+            Vector3 LineColor = EndPosition - StartPosition;
+            Gizmos.color = new Color(LineColor.x, LineColor.y, LineColor.z);
             Gizmos.DrawLine(StartPosition, EndPosition);
             StartPosition = EndPosition;
         }

@@ -1403,8 +1403,8 @@ public class VoxelChunk : MonoBehaviour
         Vector2 ao3 = new Vector2(textureOffsetHorizontal, textureOffsetHorizontal);
 
         int indexOffset = 0;
-        int lowerColorIndex = 0;
-        bool lowerColorState = false;
+        int outlineIndexOffset = 0;
+        bool outlineRowState = false;
 
         Vector3 index = new Vector3();
 
@@ -1414,8 +1414,8 @@ public class VoxelChunk : MonoBehaviour
             Vector3I normal = new Vector3I();
             normal[i] = 1;
 
-            uint v = (uint)(i + 1) % 3;
-            uint w = (uint)(i + 2) % 3;
+            uint v = (i + 1) % 3;
+            uint w = (i + 2) % 3;
 
             index[(int)i] = -(dimensions[i] / 2.0f);
 
@@ -1466,25 +1466,25 @@ public class VoxelChunk : MonoBehaviour
                                 {
                                     Vector3 downwardsPosition = index;
                                     downwardsPosition[(int)v] -= 1;
-                                    FinishOutlineRow(downwardsPosition, v, w, 1, ref currentRowLength, outlineVertices, outlineTriangles, ref lowerColorIndex, lowerColorState);
+                                    FinishOutlineRow(downwardsPosition, v, w, 1, ref currentRowLength, outlineVertices, outlineTriangles, ref outlineIndexOffset, outlineRowState);
                                 }
                                 if(currentRowOutlineLength > 0)
                                 {
                                     Vector3 upwardsPosition = index;
                                     upwardsPosition[(int)v] -= 1;
-                                    FinishOutlineRow(upwardsPosition, v, w, 0, ref currentRowOutlineLength, outlineVertices, outlineTriangles, ref lowerColorIndex, lowerColorState);
+                                    FinishOutlineRow(upwardsPosition, v, w, 0, ref currentRowOutlineLength, outlineVertices, outlineTriangles, ref outlineIndexOffset, outlineRowState);
                                 }
                                 if(outlineProgressArr[voxelPosition[v]] > 0)
                                 {
                                     Vector3 rightPosition = index;
                                     rightPosition[(int)w] -= 1;
-                                    FinishOutlineRow(rightPosition, v, w, 2, ref outlineProgressArr[voxelPosition[v]], outlineVertices, outlineTriangles, ref lowerColorIndex, outlineStateArray[voxelPosition[v]]);
+                                    FinishOutlineRow(rightPosition, v, w, 2, ref outlineProgressArr[voxelPosition[v]], outlineVertices, outlineTriangles, ref outlineIndexOffset, outlineStateArray[voxelPosition[v]]);
                                 }
                                 if(outlineOppositeProgressArr[voxelPosition[v]] > 0)
                                 {
                                     Vector3 leftPosition = index;
                                     leftPosition[(int)w] -= 1;
-                                    FinishOutlineRow(leftPosition, v, w, 3, ref outlineOppositeProgressArr[voxelPosition[v]], outlineVertices, outlineTriangles, ref lowerColorIndex, outlineStateArray[voxelPosition[v]]);
+                                    FinishOutlineRow(leftPosition, v, w, 3, ref outlineOppositeProgressArr[voxelPosition[v]], outlineVertices, outlineTriangles, ref outlineIndexOffset, outlineStateArray[voxelPosition[v]]);
                                 }
                             }
 
@@ -1558,7 +1558,7 @@ public class VoxelChunk : MonoBehaviour
 
                                     if (outlineProgressArr[voxelPosition[v]] > 0)
                                     {
-                                        FinishOutlineRow(downwardsPosition, v, w, 2, ref outlineProgressArr[voxelPosition[v]], outlineVertices, outlineTriangles, ref lowerColorIndex, outlineState);
+                                        FinishOutlineRow(downwardsPosition, v, w, 2, ref outlineProgressArr[voxelPosition[v]], outlineVertices, outlineTriangles, ref outlineIndexOffset, outlineState);
                                     }
                                 }
                                 if (outlineStopCondition)
@@ -1593,10 +1593,10 @@ public class VoxelChunk : MonoBehaviour
                                     outlineStopCondition = true;
                                 }
 
-                                if(firstCondition != lowerColorState || !outlineStopCondition || voxelPosition[v] == dimensions[v] - 1)
+                                if(firstCondition != outlineRowState || !outlineStopCondition || voxelPosition[v] == dimensions[v] - 1)
                                 {
                                     Vector3 rightPosition = index;
-                                    bool outlineState = lowerColorState;
+                                    bool outlineState = outlineRowState;
                                     if (voxelPosition[v] != dimensions[v] - 1 || !outlineStopCondition)
                                     {
                                         rightPosition[(int)v] -= 1;
@@ -1609,7 +1609,7 @@ public class VoxelChunk : MonoBehaviour
                                     
                                     if(currentRowLength > 0)
                                     {
-                                        FinishOutlineRow(rightPosition, v, w, 1, ref currentRowLength, outlineVertices, outlineTriangles, ref lowerColorIndex, outlineState);
+                                        FinishOutlineRow(rightPosition, v, w, 1, ref currentRowLength, outlineVertices, outlineTriangles, ref outlineIndexOffset, outlineState);
                                     }
                                 }
                                 if (outlineStopCondition)
@@ -1660,7 +1660,7 @@ public class VoxelChunk : MonoBehaviour
                                     
                                     if(outlineOppositeProgressArr[voxelPosition[v]] > 0)
                                     {
-                                        FinishOutlineRow(upwardsPosition, v, w, 3, ref outlineOppositeProgressArr[voxelPosition[v]], outlineVertices, outlineTriangles, ref lowerColorIndex, outlineState);
+                                        FinishOutlineRow(upwardsPosition, v, w, 3, ref outlineOppositeProgressArr[voxelPosition[v]], outlineVertices, outlineTriangles, ref outlineIndexOffset, outlineState);
                                     }
                                 }
                                 if (outlineStopCondition)
@@ -1697,10 +1697,10 @@ public class VoxelChunk : MonoBehaviour
                                     outlineStopCondition = true;
                                 }
 
-                                if (firstCondition != lowerColorState || !outlineStopCondition || voxelPosition[v] == dimensions[v] - 1)
+                                if (firstCondition != outlineRowState || !outlineStopCondition || voxelPosition[v] == dimensions[v] - 1)
                                 {
                                     Vector3 leftPosition = index;
-                                    bool outlineState = lowerColorState;
+                                    bool outlineState = outlineRowState;
                                     if (voxelPosition[v] != dimensions[v] - 1 || !outlineStopCondition)
                                     {
                                         leftPosition[(int)v] -= 1;
@@ -1713,7 +1713,7 @@ public class VoxelChunk : MonoBehaviour
 
                                     if(currentRowOutlineLength > 0)
                                     {
-                                        FinishOutlineRow(leftPosition, v, w, 0, ref currentRowOutlineLength, outlineVertices, outlineTriangles, ref lowerColorIndex, outlineState);
+                                        FinishOutlineRow(leftPosition, v, w, 0, ref currentRowOutlineLength, outlineVertices, outlineTriangles, ref outlineIndexOffset, outlineState);
                                     }
                                 }
                                 if (outlineStopCondition)
@@ -1721,7 +1721,7 @@ public class VoxelChunk : MonoBehaviour
                                     currentRowOutlineLength++;
                                 }
 
-                                lowerColorState = firstCondition;
+                                outlineRowState = firstCondition;
                             }
 
                             if (useAmbientOcclusion)
