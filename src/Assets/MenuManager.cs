@@ -66,11 +66,11 @@ public class MenuManager : MonoBehaviour
 		{
 			return null;
 		}
+		string worldName;
 		string levelName;
-		string typeName;
-		LuxGameUtilities.GetWorldAndLevelNameFromSceneName(sceneName, out levelName, out typeName);
-		levelName = Regex.Replace(levelName, "\\s+", string.Empty);
-		return levelName + "Screen";
+		LuxGameUtilities.GetWorldAndLevelNameFromSceneName(sceneName, out worldName, out levelName);
+		worldName = Regex.Replace(worldName, "\\s+", string.Empty);
+		return worldName + "Screen";
 	}
 
 	private void Awake()
@@ -272,9 +272,9 @@ public class MenuManager : MonoBehaviour
 		{
 			child.gameObject.SetActive(false);
 		}
-		foreach (Transform child2 in this.alwaysVisibleScreenRoot)
+		foreach (Transform visibleScreen in this.alwaysVisibleScreenRoot)
 		{
-			Transform playerT = child2.FindChild("Player");
+			Transform playerT = visibleScreen.FindChild("Player");
 			if (playerT)
 			{
 				PlayerController player = playerT.GetComponent<PlayerController>();
@@ -798,15 +798,15 @@ public class MenuManager : MonoBehaviour
 				this.isDragging = false;
 				if (this.dragTarget >= 0f && this.nextScreen)
 				{
-					float init = this.dragPos;
+					float previousDragPos = this.dragPos;
 					this.SetScreen(this.nextScreen.name, false, false);
-					this.dragPos = init - 1f;
+					this.dragPos = previousDragPos - 1f;
 				}
 				else if (this.dragTarget < 0f && this.prevScreen)
 				{
-					float init2 = this.dragPos;
+					float previousDragPos = this.dragPos;
 					this.SetScreen(this.prevScreen.name, false, false);
-					this.dragPos = init2 + 1f;
+					this.dragPos = previousDragPos + 1f;
 				}
 			}
 		}
@@ -868,7 +868,7 @@ public class MenuManager : MonoBehaviour
 				this.clickedItem.SendMessage("OnTouchUp", SendMessageOptions.DontRequireReceiver);
 				if (this.clickedItem == this.hoveredItem)
 				{
-					if ((this.clickPos - mousePos).magnitude < 50f)
+					if ((this.clickPos - mousePos).magnitude < maxClickDist)
 					{
 						this.clickedItem.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 					}

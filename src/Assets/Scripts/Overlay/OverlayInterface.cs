@@ -26,7 +26,7 @@ public class OverlayInterface
 		buttonSize = (float)Screen.height * buttonHeightRatio;
 		menuWidth = menuHeightRatio * (float)Screen.height;
 		menuHeight = menuHeightRatio * (float)Screen.height;
-		int cornerButtonPadding = (int)((float)Screen.height / cornerButtonDist);
+		int fontSize = (int)((float)Screen.height / cornerButtonDist);
 		
 		backgroundCoverRect = new Rect (0, 0, Screen.width, Screen.height);
 		menuBackgroundRect = new Rect (Screen.width / 2f - menuWidth / 2f, Screen.height / 2f - menuHeight / 2f, menuWidth, menuHeight );
@@ -62,10 +62,10 @@ public class OverlayInterface
 		buttonStyle.font = font;
 		buttonStyle.alignment = TextAnchor.MiddleCenter;
 		
-		buttonStyle.fontSize = cornerButtonPadding;
+		buttonStyle.fontSize = fontSize;
 		
 		textStyle = new GUIStyle (buttonStyle);
-		textStyle.fontSize = (cornerButtonPadding / 2);
+		textStyle.fontSize = (fontSize / 2);
 		textStyle.wordWrap = true;
 		
 		// other Styles

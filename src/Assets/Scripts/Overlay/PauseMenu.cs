@@ -47,7 +47,7 @@ public class PauseMenu : MonoBehaviour
 		pauseTex = Resources.Load ("Textures/Interface/HUD/Pause") as Texture2D;
 		resumeTex = Resources.Load ("Textures/Interface/HUD/Resume") as Texture2D;
 
-		pauseButtonRect = new Rect (Screen.width - 10 - OverlayInterface.buttonSize, 10, OverlayInterface.buttonSize, OverlayInterface.buttonSize);
+		pauseButtonRect = new Rect (Screen.width - OverlayInterface.cornerButtonDist - OverlayInterface.buttonSize, OverlayInterface.cornerButtonDist, OverlayInterface.buttonSize, OverlayInterface.buttonSize);
 		float interfacePadding = 10;
 		float buttonSize = OverlayInterface.buttonSize;
 		float buttonWidth = OverlayInterface.menuWidth - 2 * interfacePadding;

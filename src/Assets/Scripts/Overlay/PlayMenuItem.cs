@@ -24,8 +24,7 @@ public class PlayMenuItem : MonoBehaviour
 			Clickable = false;
 			GameObject menuManager = GameObject.FindWithTag ("MenuManager");
 			MenuManager manager = menuManager.GetComponent<MenuManager> ();
-			string continueLevel = SaveGame.ContinueLevel;
-			manager.StartCoroutine (manager.LoadLevel (continueLevel));
+			manager.StartCoroutine (manager.LoadLevel (SaveGame.ContinueLevel));
 		}
 	}
 }

@@ -176,7 +176,7 @@ public class CameraController : MonoBehaviour
 
 		CubicMovement movement = ObjectToFocus.GetComponent<CubicMovement>();
 		
-		Vector3 MoveTransform = ObjectToFocus.transform.position;
+		Vector3 FocusPosition = ObjectToFocus.transform.position;
 	
 		Vector3 MovementOffset = Vector3.zero;
 
@@ -193,14 +193,14 @@ public class CameraController : MonoBehaviour
 			}
 			else origin = movement.MoveBeginPosition;
 			
-			Vector3 deltaPosition = MoveTransform - origin;
+			Vector3 deltaPosition = FocusPosition - origin;
 
 			float deltaDotDirection = Vector3.Dot(deltaPosition, moveDirection);
 			
 			MovementOffset = moveDirection * deltaDotDirection;
 		}
 		
-		Vector3 TargetPosition = MoveTransform + CurrentOffset - MovementOffset;
+		Vector3 TargetPosition = FocusPosition + CurrentOffset - MovementOffset;
 		
 		if (player && (player.Phase == PlayerPhase.Play || player.Phase == PlayerPhase.Death) && SmoothMovement)
 		{
