@@ -884,7 +884,7 @@ public class PlayerController : MonoBehaviour
 
 		float Counter = 0f;
 		float Angle = 0f;
-		float Speed = SphereSpeed / 2f, SeesawSphereSpeed = Speed;
+		float SeesawSphereSpeed = SphereSpeed / 2f;
 		while(seesaw)
 		{
 			Counter += Time.deltaTime;
@@ -994,8 +994,8 @@ public class PlayerController : MonoBehaviour
 			float t = 0f;
 		
 			// light color
-			float colValue1 = Sphere.light.intensity / pulse.IntensityTo;
-			float colValue2 = Sphere.light.range / pulse.RangeTo;
+			float intensityFactor = Sphere.light.intensity / pulse.IntensityTo;
+			float rangeFactor = Sphere.light.range / pulse.RangeTo;
 
 			do
 			{
@@ -1004,8 +1004,8 @@ public class PlayerController : MonoBehaviour
 				t = t + step;
 				
 				// lerp color
-				colValue1 += step;
-				colValue2 += step;
+				intensityFactor += step;
+				rangeFactor += step;
 				if(t >= 1f)
 				{
 					// animate light
@@ -1016,8 +1016,8 @@ public class PlayerController : MonoBehaviour
 				{
 					pulse.enabled = false;
 				}
-				Sphere.light.intensity = Mathf.Lerp(0f, pulse.IntensityTo, colValue1);
-				Sphere.light.range = Mathf.Lerp(0f, pulse.RangeTo, colValue2);
+				Sphere.light.intensity = Mathf.Lerp(0f, pulse.IntensityTo, intensityFactor);
+				Sphere.light.range = Mathf.Lerp(0f, pulse.RangeTo, rangeFactor);
 				
 				yield return 0;
 			}
@@ -1251,7 +1251,7 @@ public class PlayerController : MonoBehaviour
 		{
 			// Check for grounded State
 			Collider.UpdateCollisionInfo(CollisionCheckOn.Down);
-			Direction New = Direction.None;
+			Direction NewDirection = Direction.None;
 			if(Collider.Down)
 			{
 				// move in collider direction
@@ -1262,14 +1262,14 @@ public class PlayerController : MonoBehaviour
 					Direction CurrentDir = MoveDirections[i];
 					if(GetKey(CurrentDir))
 					{
-						New = CurrentDir;
+						NewDirection = CurrentDir;
 						break;
 					}
 				}
 			}
 			else if(ForceFinishMoveUntilSafe)
 			{
-				New = Movement.HDirection;
+				NewDirection = Movement.HDirection;
 			}
 			else if(Movement.HDirection == Direction.None)
 			{
@@ -1277,17 +1277,17 @@ public class PlayerController : MonoBehaviour
 				Collider.SetColliderDirection(Vector3.forward);
 				Collider.UpdateCollisionInfo(CollisionCheckOn.Front | CollisionCheckOn.FrontDown | CollisionCheckOn.Back | CollisionCheckOn.BackDown);
 				if(Collider.BackDown && !Collider.Front && !Collider.FrontDown)
-					New = Direction.Forward;
+					NewDirection = Direction.Forward;
 				else if(Collider.FrontDown && !Collider.Back && !Collider.BackDown)
-					New = Direction.Backward;					
+					NewDirection = Direction.Backward;					
 				else
 				{
 					Collider.SetColliderDirection(Vector3.right);
 					Collider.UpdateCollisionInfo(CollisionCheckOn.Front | CollisionCheckOn.FrontDown | CollisionCheckOn.Back | CollisionCheckOn.BackDown);
 					if(Collider.BackDown && !Collider.Front && !Collider.FrontDown)
-						New = Direction.Right;
+						NewDirection = Direction.Right;
 					else if(Collider.FrontDown && !Collider.Back && !Collider.BackDown)
-						New = Direction.Left;
+						NewDirection = Direction.Left;
 					else
 						Grounded = false;
 				}
@@ -1298,22 +1298,22 @@ public class PlayerController : MonoBehaviour
 				Collider.UpdateCollisionInfo(CollisionCheckOn.Front | CollisionCheckOn.FrontDown | CollisionCheckOn.Back | CollisionCheckOn.BackDown);
 				if(Movement.VDirection == Direction.Up && !Collider.Front && Collider.FrontDown ||
 				   Collider.BackDown && !Collider.Front && !Collider.FrontDown)
-					New = Movement.HDirection;
+					NewDirection = Movement.HDirection;
 				else if(!Collider.Back && Collider.BackDown ||
 						Collider.FrontDown && !Collider.Back && !Collider.BackDown && Movement.VDirection != Direction.Up)
-					New = Movement.HDirection.GetOppositeDirection();
+					NewDirection = Movement.HDirection.GetOppositeDirection();
 				else
 					Grounded = false;
 			}
 			
 			// start move
-			if(New != Direction.None)
+			if(NewDirection != Direction.None)
 			{
 				// No Idle State anymore, because of Movement
 				Idle = false;
 				
-				Direction OldDirection = Movement.VDirection, OldHorizontal = Movement.HDirection;
-				BeginMoveInfo Info = Movement.BeginMove(New);
+				Direction OldVertical = Movement.VDirection, OldHorizontal = Movement.HDirection;
+				BeginMoveInfo Info = Movement.BeginMove(NewDirection);
             
                 switch(Info)
                 {
@@ -1328,19 +1328,19 @@ public class PlayerController : MonoBehaviour
                         break;
                 }
 				bool CheckForWallFalling = Info == BeginMoveInfo.Ok || Info == BeginMoveInfo.WallFalling;
-				CheckForWallFalling &= !(OldDirection == Direction.Up && Movement.VDirection == Direction.None);
-				CheckForWallFalling &= !(OldDirection == Direction.None && Movement.VDirection == Direction.Down && Info != BeginMoveInfo.WallFalling);
+				CheckForWallFalling &= !(OldVertical == Direction.Up && Movement.VDirection == Direction.None);
+				CheckForWallFalling &= !(OldVertical == Direction.None && Movement.VDirection == Direction.Down && Info != BeginMoveInfo.WallFalling);
 				if(CheckForWallFalling)
 				{
 					// Check Trail Position for walking on walls
 					Vector3 RelativePosition = Vector3.down * transform.localScale.y;
-					Vector3 RightVector = Movement.HDirection.DirectionToVector3();
-					Vector3 RotationAxis = Vector3.Cross(RightVector, RelativePosition);
+					Vector3 ForwardVector = Movement.HDirection.DirectionToVector3();
+					Vector3 RotationAxis = Vector3.Cross(ForwardVector, RelativePosition);
 					Vector3 TransitionPosition;
-					if(OldDirection != Direction.Up && Movement.VDirection == Direction.Up)
+					if(OldVertical != Direction.Up && Movement.VDirection == Direction.Up)
 						TransitionPosition = RelativePosition;
 					else
-						TransitionPosition = -RightVector;
+						TransitionPosition = -ForwardVector;
 					
 					if(Movement.VDirection != Direction.None)
 					{
@@ -1356,8 +1356,8 @@ public class PlayerController : MonoBehaviour
 					CombinedRaycastHit hit;
 					if(Collider.Collides(transform.position, RelativePosition, out hit, 1f))
 						Effect.CreateOnSurface(transform, hit, TrailLightFX, hit.gameObject.transform, CurrentEffectColor);
-					bool FloorPlacement = OldDirection != Direction.Up && Movement.VDirection == Direction.Up;
-					FloorPlacement |= OldDirection == Direction.Down && Movement.VDirection == Direction.None && OldHorizontal == Movement.HDirection;
+					bool FloorPlacement = OldVertical != Direction.Up && Movement.VDirection == Direction.Up;
+					FloorPlacement |= OldVertical == Direction.Down && Movement.VDirection == Direction.None && OldHorizontal == Movement.HDirection;
 					if(FloorPlacement && Collider.Collides(transform.position, TransitionPosition, out hit, 1f))
 						Effect.CreateOnSurface(transform, hit, TrailLightFX, hit.gameObject.transform, CurrentEffectColor);
 	
@@ -1507,8 +1507,8 @@ public class PlayerController : MonoBehaviour
 			LiftVector = Vector3.up * LiftHeight;
 		}
 
-		Vector3 PositionA = Visual.position + LiftVector;
-		Visual.position = Vector3.Lerp(transform.position, PositionA, Mathf.SmoothStep(0f, 1f, LiftFactor));
+		Vector3 LiftedPosition = Visual.position + LiftVector;
+		Visual.position = Vector3.Lerp(transform.position, LiftedPosition, Mathf.SmoothStep(0f, 1f, LiftFactor));
 
 		if(Sleep && SleepGO)
 			SleepGO.transform.rotation = transform.parent ? transform.parent.rotation : Quaternion.identity;

@@ -49,24 +49,24 @@ public class VoxelManager : MonoBehaviour
             int length = chunkList.Count;
             for (int i = 0; i < length; i++)
             {
-                VoxelChunk currently = chunkList[i];
+                VoxelChunk chunk = chunkList[i];
 
-                if (currently.name != "Main Ground")
-                    currentBounds.Encapsulate(currently.renderer.bounds);
+                if (chunk.name != "Main Ground")
+                    currentBounds.Encapsulate(chunk.renderer.bounds);
             }
 
             octree = new Octree(currentBounds, 6);
 
             for (int i = 0; i < length; i++)
             {
-                VoxelChunk currently = chunkList[i];
-                OctreeNode node = octree.Inject(currently);
+                VoxelChunk chunk = chunkList[i];
+                OctreeNode node = octree.Inject(chunk);
 
-                Platform platform = currently.GetComponent<Platform>();
+                Platform platform = chunk.GetComponent<Platform>();
                 if (platform)
                 {
                     platformList.Add(new KeyValuePair<DynamicObject, OctreeNode>(
-                        new DynamicObject(currently, platform, platform.GetComponent<MeshRenderer>()), node));
+                        new DynamicObject(chunk, platform, platform.GetComponent<MeshRenderer>()), node));
 
                 }
             }
@@ -75,8 +75,7 @@ public class VoxelManager : MonoBehaviour
 
     public static bool Raycast( Ray ray, out VoxelChunk.VoxelRaycastHit hitInf, float distance)
     {
-        bool result = octree.Raycast(ray, out hitInf, distance);
-        return result;
+        return octree.Raycast(ray, out hitInf, distance);
     }
 
     public static bool RaycastList( Ray ray, out VoxelChunk.VoxelRaycastHit hitInf, float distance, List<VoxelChunk> chunks )
@@ -155,20 +154,20 @@ public class VoxelManager : MonoBehaviour
         for (int i = 0; i < count; i++)
         {
             KeyValuePair<DynamicObject, OctreeNode> pair = platformList[i];
-            DynamicObject currently = pair.Key;
+            DynamicObject dynamicObject = pair.Key;
             OctreeNode node = pair.Value;
 
-            if (!currently.platform.NeedsOctreeUpdate)
+            if (!dynamicObject.platform.NeedsOctreeUpdate)
                 continue;
 
-            if (!node.FitsInside(currently.renderer.bounds))
+            if (!node.FitsInside(dynamicObject.renderer.bounds))
             {
-                node.Objects.Remove(currently.chunk);
-                platformList[i] = new KeyValuePair<DynamicObject, OctreeNode>(currently,
-                    octree.Inject(currently.chunk));
+                node.Objects.Remove(dynamicObject.chunk);
+                platformList[i] = new KeyValuePair<DynamicObject, OctreeNode>(dynamicObject,
+                    octree.Inject(dynamicObject.chunk));
             }
 
-            currently.platform.NeedsOctreeUpdate = false;
+            dynamicObject.platform.NeedsOctreeUpdate = false;
         }
     }
 }

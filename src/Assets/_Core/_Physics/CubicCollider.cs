@@ -161,7 +161,7 @@ public partial class CubicCollider : MonoBehaviour {
         return collides && Info.gameObject != gameObject;
     }
 
-    public void UpdateCollision(ref Vector3 var) {
+    public void UpdateCollision(ref Vector3 Position) {
         Vector3 CubeSizeFactor = CubeSizeMinusSigma;
         Vector3 CubeSizeMargin = CubeSizeFactor / 4.0f;
 
@@ -175,42 +175,42 @@ public partial class CubicCollider : MonoBehaviour {
         if (Collides(Vector3.forward, out Info, CubeSizeFactor.z)) {
             Movement.GridInterpolation = false;
             Offset = new Vector3(0, 0, CubeSizeFactor.z - Info.distance);
-            var -= Offset;
+            Position -= Offset;
             if (Controller && CollidesAt(transform.position-Offset, Vector3.back, CubeSizeMargin.z))
                 Controller.Phase = PlayerPhase.Death;
         }
         if (Collides(Vector3.right, out Info , CubeSizeFactor.x)) {
             Movement.GridInterpolation = false;
             Offset = new Vector3(CubeSizeFactor.x - Info.distance, 0, 0);
-            var -= Offset;
+            Position -= Offset;
             if (Controller && CollidesAt(transform.position-Offset, Vector3.left, CubeSizeMargin.x))
                 Controller.Phase = PlayerPhase.Death;
         }
         if (Collides(Vector3.up, out Info, CubeSizeFactor.y)) {
             Movement.GridInterpolation = false;
             Offset = new Vector3(0, CubeSizeFactor.y - Info.distance, 0);
-            var -= Offset;
+            Position -= Offset;
             if (Controller && Collides(transform.position-Offset, Vector3.down, CubeSizeMargin.y))
                 Controller.Phase = PlayerPhase.Death;
         }
         if (Collides(Vector3.back, out Info, CubeSizeFactor.z)) {
             Movement.GridInterpolation = false;
             Offset = new Vector3(0, 0, CubeSizeFactor.z - Info.distance);
-            var += Offset;
+            Position += Offset;
             if (Controller && Collides(transform.position+Offset, Vector3.forward, CubeSizeMargin.z))
                 Controller.Phase = PlayerPhase.Death;
         }
         if (Collides(Vector3.left, out Info, CubeSizeFactor.x)) {
             Movement.GridInterpolation = false;
             Offset = new Vector3(CubeSizeFactor.x - Info.distance, 0, 0);
-            var += Offset;
+            Position += Offset;
             if (Controller && Collides(transform.position+Offset, Vector3.right, CubeSizeMargin.x))
                 Controller.Phase = PlayerPhase.Death;
         }
         if (Collides(Vector3.down, out Info, CubeSizeFactor.y)) {
             Movement.GridInterpolation = false;
             Offset = new Vector3(0, CubeSizeFactor.y - Info.distance, 0);
-            var += Offset;
+            Position += Offset;
             if (Controller && Collides(transform.position+Offset, Vector3.up, CubeSizeMargin.y))
                 Controller.Phase = PlayerPhase.Death;
         }

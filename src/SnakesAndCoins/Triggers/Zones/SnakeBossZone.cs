@@ -69,15 +69,15 @@ public class SnakeBossZone : Zone
     {
         if (!(sender is SnakeBoss))
             return;
-        SnakeBoss player = sender as SnakeBoss;
-        player.SnakeBossZoneManager.EnteredZone(this);
+        SnakeBoss boss = sender as SnakeBoss;
+        boss.SnakeBossZoneManager.EnteredZone(this);
     }
 
     public override void onTriggerExit(object sender)
     {
         if (!(sender is SnakeBoss))
             return;
-        SnakeBoss player = sender as SnakeBoss;
-        player.SnakeBossZoneManager.LeftZone(this);
+        SnakeBoss boss = sender as SnakeBoss;
+        boss.SnakeBossZoneManager.LeftZone(this);
     }
 }
